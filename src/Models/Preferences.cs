@@ -139,15 +139,15 @@ namespace LandeVel.Models
         }
 
         /// <summary>
-        /// Removes the first match plus one character after it. For hash "a" in "a::b::" that cuts
-        /// "a:" and leaves ":b::".
+        /// Removes the first match with its "::" separator. For hash "a" in "a::b::" that cuts
+        /// "a::" and leaves "b::".
         /// </summary>
         public static void RemovePostInFavorite(string hash)
         {
             var index = FavoritePosts.IndexOf(hash, StringComparison.Ordinal);
 
             if (index >= 0)
-                FavoritePosts = FavoritePosts.Remove(index, hash.Length + 1);
+                FavoritePosts = FavoritePosts.Remove(index, hash.Length + 2);
 
             using var conn = App.GetConnection();
             new Services.ApiSyncService(conn).SaveUserData();
@@ -158,7 +158,7 @@ namespace LandeVel.Models
             var index = DownloadPosts.IndexOf(hash, StringComparison.Ordinal);
 
             if (index >= 0)
-                DownloadPosts = DownloadPosts.Remove(index, hash.Length + 1);
+                DownloadPosts = DownloadPosts.Remove(index, hash.Length + 2);
 
             using var conn = App.GetConnection();
             new Services.ApiSyncService(conn).SaveUserData();

@@ -9,7 +9,7 @@ namespace LandeVel.Models
     /// <summary>
     /// Represents a user action regarding a post
     /// </summary>
-    [Preserve(AllMembers = true)]
+    [Xamarin.Forms.Internals.Preserve(AllMembers = true)]
     [Table("userAction")]
     public class UserAction
     {

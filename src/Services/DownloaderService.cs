@@ -99,7 +99,7 @@ namespace LandeVel.Services
                             var result = false;
                             // The queued post supplies only its hash and title; the full post is
                             // fetched again from the API.
-                            var post = await new ApiSyncService().GetPost(posthash.Hash);
+                            var post = await new ApiSyncService(null).GetPost(posthash.Hash);
                             if (post != null)
                             {
                                 result = await DownloadPost(post);

@@ -19,7 +19,7 @@ namespace LandeVel.ViewModels
     /// Player screen state for one episode. Preserve keeps the linker from stripping properties and
     /// commands that only XAML bindings reach.
     /// </summary>
-    [Preserve(AllMembers = true)]
+    [Xamarin.Forms.Internals.Preserve(AllMembers = true)]
     public class PlayerViewModel : BaseViewModel
     {
         private Post _post;
@@ -508,14 +508,14 @@ namespace LandeVel.ViewModels
         {
             if(!await IsLogged()) return;
 
-            var message = string.Format(AppResources.ConfirmRemovePostFromList, Post.Title, MyList.Name);
+            var message = string.Format(AppResources.ConfirmRemovePostFromList, Post.Title, AppResources.Favorites);
 
             if (!await Application.Current.MainPage.DisplayAlert(AppResources.Attention, message, AppResources.Yes, AppResources.No))
                 return;
 
+            Preferences.RemovePostInFavorite(Post.Hash);
             using (var conn = App.GetConnection())
             {
-                new PostService(conn).DeletePostDownload(Post.Hash);
                 new UserActionService(conn).SetDateRemovedFromFavorites(Post.Hash, DateTimeOffset.UtcNow);
             }
 
@@ -534,8 +534,8 @@ namespace LandeVel.ViewModels
 
         private async void ExecuteRemoveFromDeviceCommand()
         {
-            var message = string.Format(AppResources.ConfirmRemovePostFromList, Post.Title, MyList.Name);
-            if (!await Application.Current.MainPage.DisplayAlert(AppResources.Attention, message, AppResources.Yes, AppResources.No))
+            var message = string.Format(AppResources.RemovePost, Post.Title);
+            if (!await Application.Current.MainPage.DisplayAlert(AppResources.Attention, message, AppResources.Remove, AppResources.Keep))
                 return;
 
             // Cached content is cleared in memory, so this Post instance no longer carries the

@@ -20,7 +20,7 @@ namespace LandeVel.ViewModels
     /// Paged episode list read from the local database. A page found short locally is fetched from
     /// the API first.
     /// </summary>
-    [Preserve(AllMembers = true)]
+    [Xamarin.Forms.Internals.Preserve(AllMembers = true)]
     public class PodcastsViewModel : BaseViewModel
     {
         /// <summary>

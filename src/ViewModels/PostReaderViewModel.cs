@@ -25,7 +25,7 @@ using Preferences = LandeVel.Models.Preferences;
 
 namespace LandeVel.ViewModels
 {
-    [Preserve(AllMembers = true)]
+    [Xamarin.Forms.Internals.Preserve(AllMembers = true)]
     public class PostReaderViewModel : BaseViewModel
     {
         #region Properties

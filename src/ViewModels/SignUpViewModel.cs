@@ -153,7 +153,7 @@ namespace LandeVel.ViewModels
                 Regex regS = new Regex(@"^(?=.*[a-z])(?=.*[A-Z])(?=.*[0-9])(?=.*[!@#\$%\^&\*])(?=.{10,})");
                 // The tiers are tested strongest first. A password falls to the first pattern it
                 // matches, so the order of these checks decides the rating.
-                Regex regA = new Regex(@"^(((?=.*[a-z])(?=.*[A-Z])(?=.*[0-9]))|((?=.*[a-z])(?=.*[A-Z])[!@#\$%\^&\*])|((?=.*[a-z])(?=.*[0-9])[!@#\$%\^&\*]))|((?=.*[A-Z])(?=.*[0-9])[!@#\$%\^&\*])");
+                Regex regA = new Regex(@"^(((?=.*[a-z])(?=.*[A-Z])(?=.*[0-9]))|((?=.*[a-z])(?=.*[A-Z])(?=.*[!@#\$%\^&\*]))|((?=.*[a-z])(?=.*[0-9])(?=.*[!@#\$%\^&\*]))|((?=.*[A-Z])(?=.*[0-9])(?=.*[!@#\$%\^&\*])))");
                 Regex regW = new Regex(@"^(((?=.*[a-z])(?=.*[A-Z]))|((?=.*[a-z])(?=.*[0-9]))|((?=.*[a-z])(?=.*[!@#\$%\^&\*]))|((?=.*[A-Z])(?=.*[0-9]))|((?=.*[A-Z])(?=.*[!@#\$%\^&\*]))|((?=.*[0-9])(?=.*[!@#\$%\^&\*])))");
 
                 if (regV.Match(Password).Success)

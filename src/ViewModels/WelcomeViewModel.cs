@@ -25,8 +25,8 @@ namespace LandeVel.ViewModels
             }
         }
 
-        private ObservableCollection<int> _items;
-        public ObservableCollection<int> Items
+        private ObservableCollection<string> _items;
+        public ObservableCollection<string> Items
         {
             get => _items;
             set => SetProperty(ref _items, value);
@@ -73,11 +73,11 @@ namespace LandeVel.ViewModels
         public WelcomeViewModel()
         {
             CurrentIndex = 0;
-            this.Items = new ObservableCollection<int>
+            this.Items = new ObservableCollection<string>
             {
-                1,
-                2,
-                3
+                "first",
+                "second",
+                "third"
             };
             WelcomeLabel = AppResources.WelcomeTo;
             WelcomeText1 = AppResources.WelcomeText1;

@@ -5,10 +5,8 @@ using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XamarinNotification;
 using PanCardView.Controls;
 using LandeVel.ViewModels;
-using LandeVel.Services.Services;
 using LandeVel.Services;
 using FFImageLoading.Forms;
 

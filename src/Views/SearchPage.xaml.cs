@@ -16,6 +16,7 @@ namespace LandeVel.Views
 		{
 			InitializeComponent();
 
+            // The view model gets this page so it can rebuild the filter buttons.
             viewModel = new SearchViewModel(this);
             BindingContext = viewModel;
 

@@ -6,7 +6,6 @@ using QualiexAuth;
 
 namespace LandeVel.Views
 {
-    [XamlFilePath("Views/SignUpPage.xaml")]
     public partial class SignUpPage : ContentPage
     {
         /// <summary>
