@@ -117,6 +117,15 @@ namespace LandeVel.Helpers
         }
         #endregion
 
+        /// <summary>
+        /// The blog API's base address, ending in "api/".
+        /// </summary>
+        public static string ApiUrl
+        {
+            get => Instance.GetValueOrDefault(nameof(ApiUrl), "https://api.blog-app.example/api/");
+            set => Instance.AddOrUpdateValue(nameof(ApiUrl), value);
+        }
+
         public static string DeviceId
         {
             get => Instance.GetValueOrDefault(nameof(DeviceId), string.Empty);

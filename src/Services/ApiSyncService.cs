@@ -24,7 +24,7 @@ namespace LandeVel.Services
     [PreserveAttribute(AllMembers = true)]
     public class ApiSyncService : BaseService
     {
-        private const string API_VE = "https://api.blog-app.example/api/";
+        private static string API_VE => AppSettings.ApiUrl;
 
         public ApiSyncService(SQLiteConnection conn) : base(conn)
         {
@@ -230,12 +230,12 @@ namespace LandeVel.Services
             string param,
             string token = null,
             string mediaType = "application/json",
-            string api = API_VE
+            string api = null
             ) where T : class
         {
             try
             {
-                var client = new RestClient(api);
+                var client = new RestClient(api ?? API_VE);
                 var request = new RestRequest(method + param, httpMethod);
                 request.AddHeader("Accept", mediaType);
                 return JsonToObject<T>((await client.ExecuteTaskAsync<T>(request)).Content);
