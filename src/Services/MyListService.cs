@@ -38,7 +38,7 @@ namespace LandeVel.Services
 
             if (string.IsNullOrWhiteSpace(myList.Identifier))
             {
-                myList.Identifier = Util.GetIdentifier();
+                myList.Identifier = MonkeyTools.Helpers.Util.GetIdentifier();
             }
 
             myList.UserIdentifier = User.GetUserIdentifier();

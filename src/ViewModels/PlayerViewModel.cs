@@ -163,13 +163,13 @@ namespace LandeVel.ViewModels
 
             // The image is refreshed even when the same episode is reopened. For downloaded posts
             // Image holds base64 data; otherwise it is used directly as the source.
-            ImgPodcast = Preferences.IsDownloaded(post.Hash) ? Util.ConvertBase64ToImageSource(post.Image) : post.Image;
+            ImgPodcast = Preferences.IsDownloaded(post.Hash) ? Helpers.Util.ConvertBase64ToImageSource(post.Image) : post.Image;
 
             // Reopening the episode the service already holds keeps playback going instead of
             // restarting it.
             if(post.Hash == PodcastService.Podcast?.Hash) return;
 
-            post.Title = Util.FilterTitle(post.Title);
+            post.Title = Helpers.Util.FilterTitle(post.Title);
 
             Post = post;
 

@@ -16,8 +16,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using MonkeyTools.Helpers;
 using System.Net.Http;
-using MonkeyTools.Settings;
-using MonkeyTools.Enums;
 using SQLite;
 using System.Timers;
 using Microsoft.AppCenter.Crashes;

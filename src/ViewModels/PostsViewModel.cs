@@ -295,7 +295,7 @@ namespace LandeVel.ViewModels
             }
             else
             {
-                var blogs = Util.GetBlogsPreferences();
+                var blogs = Helpers.Util.GetBlogsPreferences();
                 posts = GetPostsByBlogs(blogs);
                 if (posts.Count() < 15)
                 {
@@ -385,7 +385,7 @@ namespace LandeVel.ViewModels
                 }
                 else
                 {
-                    var blogs = Util.GetBlogsPreferences();
+                    var blogs = Helpers.Util.GetBlogsPreferences();
                     var service = new PostService(conn);
                     posts = service.GetPostsByBlog(blogs, Page);
                     if (posts.Count() < 15)

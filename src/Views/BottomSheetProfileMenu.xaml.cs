@@ -1,4 +1,3 @@
-using FFImageLoading.Svg.Forms;
 using Rg.Plugins.Popup.Animations;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;

@@ -12,7 +12,9 @@ namespace LandeVel.Repository.Interfaces
         List<MyList> GetLists();
         bool Insert(MyList myList);
         bool Update(MyList myList);
+        bool Delete(MyList myList);
         bool DeleteAll();
         bool Import(List<MyList> myLists);
+        List<MyList> GetListDontSync();
     }
 }

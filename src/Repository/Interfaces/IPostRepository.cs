@@ -13,6 +13,7 @@ namespace LandeVel.Repository.Interfaces
         List<Post> GetPosts(int page);
         List<Post> GetPodcasts(int page);
         List<Post> GetPostsByBlog(List<EBlogs> blogs, int page);
+        List<Post> GetPostsByAuthorHash(string hash);
         /// <summary>
         /// Takes a single string holding the hashes; a post matches when its Hash occurs inside it.
         /// </summary>

@@ -1,0 +1,23 @@
+using System;
+using System.Globalization;
+using LandeVel.Enums;
+using Xamarin.Forms;
+
+namespace LandeVel.Converters
+{
+    /// <summary>
+    /// A blog (EBlogs or its id): true for the article blogs.
+    /// </summary>
+    public class NotPodcastConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return EBlogToStringConverter.ToBlog(value) != EBlogs.QUALICAST;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}
