@@ -250,7 +250,8 @@ namespace LandeVel.Host
                 return;
             lock (Delays)
             {
-                if (e.EventName == "TraceOperationBegin" && e.Payload.Count > 1 && e.Payload[1] as string == "Task.Delay")
+                // Only the app's own delays, which start on the main thread, as a test runner's timers are none of its work.
+                if (e.EventName == "TraceOperationBegin" && e.Payload.Count > 1 && e.Payload[1] as string == "Task.Delay" && Thread.CurrentThread.Name == "main")
                     Delays[id] = Stopwatch.GetTimestamp();
                 else if (e.EventName == "TraceOperationEnd")
                     Delays.Remove(id);
