@@ -18,6 +18,7 @@ namespace LandeVel.Host
         readonly Thread _thread;
         readonly HashSet<Timer> _timers = new HashSet<Timer>();
         long _lastActivity = Stopwatch.GetTimestamp();
+        long _lastPost;
         bool _running;
         volatile bool _stopped;
 
@@ -45,7 +46,7 @@ namespace LandeVel.Host
             lock (_queue)
             {
                 _queue.Enqueue(action);
-                _lastActivity = Stopwatch.GetTimestamp();
+                _lastActivity = _lastPost = Stopwatch.GetTimestamp();
                 Monitor.Pulse(_queue);
             }
         }
@@ -124,7 +125,9 @@ namespace LandeVel.Host
                 lock (_queue)
                 {
                     if (_queue.Count == 0 && !_running && HttpWatch.Open == 0 && !DelayWatch.Pending && ThreadPool.PendingWorkItemCount == 0
-                        && Stopwatch.GetElapsedTime(_lastActivity) >= quiet)
+                        && Stopwatch.GetElapsedTime(_lastActivity) >= quiet
+                        // A response still being read off the main thread is posted back to it; wait (2 s at most) for that.
+                        && (HttpWatch.LastStop < _lastPost || Stopwatch.GetElapsedTime(HttpWatch.LastStop) >= TimeSpan.FromSeconds(2)))
                         return;
                 }
                 Thread.Sleep(20);
@@ -180,9 +183,13 @@ namespace LandeVel.Host
     sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
     {
         static int _open;
+        static long _lastStop;
         static IDisposable _all;
 
         public static int Open => Volatile.Read(ref _open);
+
+        /// <summary>When the last response arrived (a Stopwatch timestamp).</summary>
+        public static long LastStop => Interlocked.Read(ref _lastStop);
 
         public static void Begin()
         {
@@ -201,7 +208,10 @@ namespace LandeVel.Host
             if (e.Key == "System.Net.Http.HttpRequestOut.Start")
                 Interlocked.Increment(ref _open);
             else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+            {
+                Interlocked.Exchange(ref _lastStop, Stopwatch.GetTimestamp());
                 Interlocked.Decrement(ref _open);
+            }
         }
 
         public void OnCompleted()
