@@ -130,6 +130,11 @@ namespace LandeVel.Host
                 MessagingCenter.Unsubscribe<Page, AlertArguments>(this, "Xamarin.SendAlert");
                 MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, "Xamarin.ShowActionSheet");
                 MessagingCenter.Unsubscribe<Page, PromptArguments>(this, "Xamarin.SendPrompt");
+                // The app's process ends: the player's static state and event handlers go with it.
+                LandeVel.Services.PodcastService.Instance.ClearEventHandlers();
+                LandeVel.Services.PodcastService.Podcast = null;
+                LandeVel.Services.PodcastService.Instance.Speed = MediaManager.CrossMediaManager.Current.Speed = 1;
+                MediaManager.CrossMediaManager.Current.Pause();
             });
             _loop.Stop();
         }
