@@ -46,6 +46,7 @@ namespace LandeVel.Tests
             Assert.Contains("Gestão de riscos", screen);
 
             Phones.Past(phone, "back", "type slider 2");
+            Assert.Empty(phone.Errors);
             var again = Phone.Start(folder, Api.Url);
             mark = Phones.Printed.Length;
             screen = Phones.Past(again, "tap Podcasts", "tap 8 Ouvir");
