@@ -75,8 +75,11 @@ namespace LandeVel.Services
             using var conn = App.GetConnection();
             var unitOfWork = new UnitOfWork(conn);
 
-            unitOfWork.PostRepository.GetPostsByHashes(AppSettings.DownloadQueue)
-                .ForEach(p => DownloadQueue.Add(p));
+            // A post not stored here (opened from a search, say) is queued by its hash alone: the
+            // loop fetches each post from the API anyway.
+            var stored = unitOfWork.PostRepository.GetPostsByHashes(AppSettings.DownloadQueue);
+            AppSettings.DownloadQueue.Split(',').ToList()
+                .ForEach(h => DownloadQueue.Add(stored.FirstOrDefault(p => p.Hash == h) ?? new Post { Hash = h }));
 
             DownloadPost();
         }
