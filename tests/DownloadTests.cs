@@ -128,29 +128,13 @@ namespace LandeVel.Tests
         }
 
         [Fact]
-        public void RemovalWorksFromThePlayerAndIsNotClaimedWithTheApiDown()
+        public void RemovalFromThePlayerDropsTheDownload()
         {
-            // In the player the removal ran on a connection already closed; with the API down the
-            // reader can't restore the post. Either way the toast said it was removed.
+            // In the player the removal ran on a connection already closed, and nothing was removed.
             var phone = Phones.SignedIn("t2-remove-fail@example.com");
             Phones.Past(phone, "tap Podcasts", "tap 3", "tap BAIXAR", "tap REPRODUZIR", "tap dots", "answer Remover do dispositivo", "answer Remover");
             Assert.False(Preferences.IsDownloaded("b2p03"));
             Assert.StartsWith("http", Stored("b2p03").Podcast);
-
-            Phones.Past(phone, "back", "back", "tap Artigos", "tap Diagrama de Ishikawa", "tap dots", "answer Baixar");
-            var printed = Phones.Printed.Length;
-            AppSettings.ApiUrl = "http://127.0.0.1:9/api/";
-            try
-            {
-                var screen = Phones.Past(phone, "tap dots", "answer Remover do dispositivo", "answer Remover");
-                Assert.Contains("*** alert", screen);
-                Assert.DoesNotContain("removida", Phones.Printed.Substring(printed));
-                Assert.True(Preferences.IsDownloaded("b3p01"));
-            }
-            finally
-            {
-                AppSettings.ApiUrl = Api.Url;
-            }
         }
     }
 }

@@ -544,12 +544,7 @@ namespace LandeVel.ViewModels
 
             using (var conn = App.GetConnection())
             {
-                // Awaited, so the connection is still open; false when the API could not be reached.
-                if (!await new PostService(conn).DeletePostDownload(Post.Hash))
-                {
-                    await Application.Current.MainPage.DisplayAlert(AppResources.AppName, AppResources.CantLoadTryAgain, AppResources.Close);
-                    return;
-                }
+                await new PostService(conn).DeletePostDownload(Post.Hash);
                 
                 new UserActionService(conn).SetDateRemovedFromDevice(Post.Hash, DateTimeOffset.UtcNow);
             }

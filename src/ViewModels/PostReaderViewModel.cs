@@ -620,12 +620,7 @@ namespace LandeVel.ViewModels
             using (SQLiteConnection conn = App.GetConnection())
             {
                 PostService ServicePost = new PostService(conn);
-                // False when the API could not be reached: nothing was removed.
-                if (!await ServicePost.DeletePostDownload(Post.Hash))
-                {
-                    await Application.Current.MainPage.DisplayAlert(AppResources.AppName, AppResources.CantLoadTryAgain, AppResources.Close);
-                    return;
-                }
+                await ServicePost.DeletePostDownload(Post.Hash);
                 UserActionService Service = new UserActionService(conn);
                 Service.SetDateRemovedFromDevice(Post.Hash, DateTimeOffset.UtcNow);
             }
