@@ -123,7 +123,7 @@ namespace LandeVel.Host
             {
                 lock (_queue)
                 {
-                    if (_queue.Count == 0 && !_running && HttpWatch.Open == 0 && !DelayWatch.Pending && ThreadPool.PendingWorkItemCount == 0
+                    if (_queue.Count == 0 && !_running && HttpWatch.Open == 0 && HttpWatch.SinceLast >= quiet && !DelayWatch.Pending && ThreadPool.PendingWorkItemCount == 0
                         && Stopwatch.GetElapsedTime(_lastActivity) >= quiet)
                         return;
                 }
@@ -180,9 +180,13 @@ namespace LandeVel.Host
     sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
     {
         static int _open;
+        static long _last;
         static IDisposable _all;
 
         public static int Open => Volatile.Read(ref _open);
+
+        /// <summary>Time since a request started or got its answer (its body is read and handed back after that).</summary>
+        public static TimeSpan SinceLast => Stopwatch.GetElapsedTime(Volatile.Read(ref _last));
 
         public static void Begin()
         {
@@ -198,6 +202,7 @@ namespace LandeVel.Host
 
         public void OnNext(KeyValuePair<string, object> e)
         {
+            Volatile.Write(ref _last, Stopwatch.GetTimestamp());
             if (e.Key == "System.Net.Http.HttpRequestOut.Start")
                 Interlocked.Increment(ref _open);
             else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
