@@ -99,6 +99,9 @@ namespace LandeVel.Host
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(phone, "Xamarin.ShowActionSheet", (p, a) => phone.Pend(a));
                 MessagingCenter.Subscribe<Page, PromptArguments>(phone, "Xamarin.SendPrompt", (p, a) => phone.Pend(a));
 
+                // A new process has a fresh media player and holds no episode from before.
+                MediaManager.CrossMediaManager.Current = new MediaManager.MediaManagerImplementation();
+                LandeVel.Services.PodcastService.Podcast = null;
                 // The settings file is read afresh, as by a new process.
                 AppSettings.Instance = User.Instance = Preferences.Instance = new Plugin.Settings.SettingsImplementation();
                 if (!string.IsNullOrWhiteSpace(apiUrl))

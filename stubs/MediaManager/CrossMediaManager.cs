@@ -11,9 +11,8 @@ namespace MediaManager
 {
     public static class CrossMediaManager
     {
-        private static readonly Lazy<MediaManagerImplementation> current = new Lazy<MediaManagerImplementation>(() => new MediaManagerImplementation());
-
-        public static MediaManagerImplementation Current => current.Value;
+        /// <summary>The host puts in a fresh player at each launch, as a new process has one.</summary>
+        public static MediaManagerImplementation Current { get; set; } = new MediaManagerImplementation();
     }
 
     /// <summary>
