@@ -125,6 +125,8 @@ namespace LandeVel.Services
 
                 if (p.Image != null)
                     p.CompressImage = "http://i1.wp.com/" + p.Image.Replace("https://", "").Replace("http://", "") + "?h=150";
+
+                p.Title = Util.FilterTitle(p.Title);
             });
             using var unitOfWork = new UnitOfWork(App.GetConnection());
             // The import results are ignored here. The caller gets the fetched posts even if
@@ -186,6 +188,8 @@ namespace LandeVel.Services
 
                 if (p.Image != null)
                     p.CompressImage = "http://i1.wp.com/" + p.Image.Replace("https://", "").Replace("http://", "") + "?h=150";
+
+                p.Title = Util.FilterTitle(p.Title);
             });
             using var unitOfWork = new UnitOfWork(App.GetConnection());
             return unitOfWork.PostRepository.Import(posts) & unitOfWork.AuthorRepository.Import(authors);
