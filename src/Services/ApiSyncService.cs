@@ -32,7 +32,9 @@ namespace LandeVel.Services
 
         public async Task<bool> GetPosts(int page)
         {
-            var posts = await Response<List<Post>>(Method.GET, "post", $"?page={page}&limit=15");
+            // The local page counts articles only, so the API's page must hold the article blogs
+            // only (all four are on when this is called); with podcasts in it, articles were skipped.
+            var posts = await Response<List<Post>>(Method.GET, "post", $"?page={page}&limit=15{Util.GetStringRequestBlog(Util.GetBlogsPreferences())}");
             var authors = new List<Author>();
 
             if (posts == null)
