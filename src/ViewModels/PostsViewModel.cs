@@ -405,6 +405,10 @@ namespace LandeVel.ViewModels
                     }
                 }
 
+                // Posts a refresh put on top are in the store too and push the pages down, so a
+                // page can repeat posts already listed; those are left out.
+                posts = posts.Where(p => Posts.All(listed => listed.Hash != p.Hash)).ToList();
+
                 // Page is advanced even when no posts were found, so each call moves on to the
                 // next page index.
                 Page++;
