@@ -26,7 +26,8 @@ namespace LandeVel.Api
         public BlogJson Blog;
         public List<AuthorJson> Authors;
 
-        public object ToJson(string baseUrl) => new
+        /// <summary>Lists leave the body out: the app keeps a body only for posts downloaded and fetches it by hash to read.</summary>
+        public object ToJson(string baseUrl, bool withContent = true) => new
         {
             Hash,
             Title,
@@ -35,7 +36,7 @@ namespace LandeVel.Api
             Date,
             Duration = Seconds.HasValue ? TimeSpan.FromSeconds(Seconds.Value).ToString(@"mm\:ss") : null,
             Excerpt,
-            Content = Body.Replace("{base}", baseUrl),
+            Content = withContent ? Body.Replace("{base}", baseUrl) : null,
             Podcast = Seconds.HasValue ? $"{baseUrl}/media/{Hash}.wav" : null,
             Image = $"{baseUrl}/images/{Hash}.png",
             Authors,

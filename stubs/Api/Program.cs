@@ -14,7 +14,7 @@ var gate = new object();
 
 string Base(HttpRequest r) => $"{r.Scheme}://{r.Host}";
 int Number(HttpRequest r, string name, int fallback) => int.TryParse(r.Query[name], out var v) ? v : fallback;
-IResult Posts(HttpRequest r, IEnumerable<Entry> posts) => Results.Json(posts.Select(p => p.ToJson(Base(r))));
+IResult Posts(HttpRequest r, IEnumerable<Entry> posts) => Results.Json(posts.Select(p => p.ToJson(Base(r), false)));
 IResult One(HttpRequest r, Entry post) => post == null ? Results.NotFound() : Results.Json(post.ToJson(Base(r)));
 
 // Every non-empty "blogs" value (repeated, or comma separated); none means all blogs.
