@@ -82,6 +82,8 @@ namespace LandeVel.Services
             if (response.Image != null)
                 response.CompressImage = "http://i1.wp.com/" + response.Image.Replace("https://", "").Replace("http://", "") + "?h=150";
 
+            response.Title = Util.FilterTitle(response.Title);
+
             return response;
         }
 
@@ -98,6 +100,8 @@ namespace LandeVel.Services
 
             if (response.Image != null)
                 response.CompressImage = "http://i1.wp.com/" + response.Image.Replace("https://", "").Replace("http://", "") + "?h=150";
+
+            response.Title = Util.FilterTitle(response.Title);
 
             return response;
         }
@@ -161,6 +165,8 @@ namespace LandeVel.Services
 
                 if (p.Image != null)
                     p.CompressImage = "http://i1.wp.com/" + p.Image.Replace("https://", "").Replace("http://", "") + "?h=150";
+
+                p.Title = Util.FilterTitle(p.Title);
             });
             using var unitOfWork = new UnitOfWork(App.GetConnection());
             return unitOfWork.PostRepository.Import(posts) & unitOfWork.AuthorRepository.Import(authors);
@@ -219,6 +225,8 @@ namespace LandeVel.Services
 
                 if (p.Image != null)
                     p.CompressImage = "http://i1.wp.com/" + p.Image.Replace("https://", "").Replace("http://", "") + "?h=150";
+
+                p.Title = Util.FilterTitle(p.Title);
             });
 
             return posts;
@@ -468,6 +476,8 @@ namespace LandeVel.Services
 
                 if (p.Image != null)
                     p.CompressImage = "http://i1.wp.com/" + p.Image.Replace("https://", "").Replace("http://", "") + "?h=150";
+
+                p.Title = Util.FilterTitle(p.Title);
             });
             using var unitOfWork = new UnitOfWork(Connection);
             unitOfWork.PostRepository.Import(posts);
