@@ -375,7 +375,7 @@ namespace LandeVel.Services
 
                 if (obj.Post != null && obj.Header == null)
                 {
-                    obj.Header = obj.Post.Title;
+                    obj.Header = Util.FilterTitle(obj.Post.Title);
                 }
             });
 
