@@ -155,9 +155,9 @@ namespace LandeVel.Repository
             try
             {
                 // Twenty rows are taken before filtering by blog and title, so matches outside
-                // that slice of the table are missed for the page. The title test is a plain
-                // substring match.
-                return Connection.Table<Post>().Skip(page * 20).Take(20).Where(p => blogs.Contains(p.BlogId) && p.Title.Contains(text)).OrderByDescending(p => p.Date).ToList();
+                // that slice of the table are missed for the page. The title test is a substring
+                // match in any letter case (Contains alone is case-sensitive in SQLite's instr).
+                return Connection.Table<Post>().Skip(page * 20).Take(20).Where(p => blogs.Contains(p.BlogId) && p.Title.ToLower().Contains(text.ToLower())).OrderByDescending(p => p.Date).ToList();
             }
             catch (Exception ex)
             {
