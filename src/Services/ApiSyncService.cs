@@ -32,7 +32,9 @@ namespace LandeVel.Services
 
         public async Task<bool> GetPosts(int page)
         {
-            var posts = await Response<List<Post>>(Method.GET, "post", $"?page={page}&limit=15");
+            // The local page counts articles only, so the API's page must hold the article blogs
+            // only (all four are on when this is called); with podcasts in it, articles were skipped.
+            var posts = await Response<List<Post>>(Method.GET, "post", $"?page={page}&limit=15{Util.GetStringRequestBlog(Util.GetBlogsPreferences())}");
             var authors = new List<Author>();
 
             if (posts == null)
@@ -80,6 +82,8 @@ namespace LandeVel.Services
             if (response.Image != null)
                 response.CompressImage = "http://i1.wp.com/" + response.Image.Replace("https://", "").Replace("http://", "") + "?h=150";
 
+            response.Title = Util.FilterTitle(response.Title);
+
             return response;
         }
 
@@ -96,6 +100,8 @@ namespace LandeVel.Services
 
             if (response.Image != null)
                 response.CompressImage = "http://i1.wp.com/" + response.Image.Replace("https://", "").Replace("http://", "") + "?h=150";
+
+            response.Title = Util.FilterTitle(response.Title);
 
             return response;
         }
@@ -125,6 +131,8 @@ namespace LandeVel.Services
 
                 if (p.Image != null)
                     p.CompressImage = "http://i1.wp.com/" + p.Image.Replace("https://", "").Replace("http://", "") + "?h=150";
+
+                p.Title = Util.FilterTitle(p.Title);
             });
             using var unitOfWork = new UnitOfWork(App.GetConnection());
             // The import results are ignored here. The caller gets the fetched posts even if
@@ -157,6 +165,8 @@ namespace LandeVel.Services
 
                 if (p.Image != null)
                     p.CompressImage = "http://i1.wp.com/" + p.Image.Replace("https://", "").Replace("http://", "") + "?h=150";
+
+                p.Title = Util.FilterTitle(p.Title);
             });
             using var unitOfWork = new UnitOfWork(App.GetConnection());
             return unitOfWork.PostRepository.Import(posts) & unitOfWork.AuthorRepository.Import(authors);
@@ -186,6 +196,8 @@ namespace LandeVel.Services
 
                 if (p.Image != null)
                     p.CompressImage = "http://i1.wp.com/" + p.Image.Replace("https://", "").Replace("http://", "") + "?h=150";
+
+                p.Title = Util.FilterTitle(p.Title);
             });
             using var unitOfWork = new UnitOfWork(App.GetConnection());
             return unitOfWork.PostRepository.Import(posts) & unitOfWork.AuthorRepository.Import(authors);
@@ -213,6 +225,8 @@ namespace LandeVel.Services
 
                 if (p.Image != null)
                     p.CompressImage = "http://i1.wp.com/" + p.Image.Replace("https://", "").Replace("http://", "") + "?h=150";
+
+                p.Title = Util.FilterTitle(p.Title);
             });
 
             return posts;
@@ -361,7 +375,7 @@ namespace LandeVel.Services
 
                 if (obj.Post != null && obj.Header == null)
                 {
-                    obj.Header = obj.Post.Title;
+                    obj.Header = Util.FilterTitle(obj.Post.Title);
                 }
             });
 
@@ -462,6 +476,8 @@ namespace LandeVel.Services
 
                 if (p.Image != null)
                     p.CompressImage = "http://i1.wp.com/" + p.Image.Replace("https://", "").Replace("http://", "") + "?h=150";
+
+                p.Title = Util.FilterTitle(p.Title);
             });
             using var unitOfWork = new UnitOfWork(Connection);
             unitOfWork.PostRepository.Import(posts);
