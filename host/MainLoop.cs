@@ -127,6 +127,7 @@ namespace LandeVel.Host
                     if (_queue.Count == 0 && !_running && HttpWatch.Open == 0 && !DelayWatch.Pending && ThreadPool.PendingWorkItemCount == 0
                         && Stopwatch.GetElapsedTime(_lastActivity) >= quiet
                         // A response still being read off the main thread is posted back to it; wait (2 s at most) for that.
+                        && Stopwatch.GetElapsedTime(HttpWatch.LastStop) >= quiet
                         && (HttpWatch.LastStop < _lastPost || Stopwatch.GetElapsedTime(HttpWatch.LastStop) >= TimeSpan.FromSeconds(2)))
                         return;
                 }

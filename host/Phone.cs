@@ -89,6 +89,8 @@ namespace LandeVel.Host
             {
                 Device.PlatformServices = new PlatformServices(phone._loop, dataFolder);
                 Device.Info = new PhoneInfo();
+                // A new process makes its own animation ticker on its main thread; the last one's loop is stopped.
+                typeof(Ticker).GetProperty(nameof(Ticker.Default)).SetValue(null, null);
                 Device.SetIdiom(TargetIdiom.Phone);
                 Device.SetFlags(new string[0]);
                 DependencyService.Register<ISystemResourcesProvider, SystemResources>();
@@ -132,7 +134,8 @@ namespace LandeVel.Host
                 MessagingCenter.Unsubscribe<Page, AlertArguments>(this, "Xamarin.SendAlert");
                 MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, "Xamarin.ShowActionSheet");
                 MessagingCenter.Unsubscribe<Page, PromptArguments>(this, "Xamarin.SendPrompt");
-                // The app's process ends: the player's static state and event handlers go with it.
+                // The app's process ends: its message subscriptions, the player's static state and event handlers go with it.
+                typeof(MessagingCenter).GetMethod("ClearSubscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
                 LandeVel.Services.PodcastService.Instance.ClearEventHandlers();
                 LandeVel.Services.PodcastService.Podcast = null;
                 LandeVel.Services.PodcastService.Instance.Speed = MediaManager.CrossMediaManager.Current.Speed = 1;
