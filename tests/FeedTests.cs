@@ -67,6 +67,7 @@ namespace LandeVel.Tests
             var reader = Phones.Past(phone, "swipe -1 2", "tap Novo guia: riscos na ISO 9001");
             Assert.Contains("=== PostReaderPage", reader);
             Assert.Contains("ISO 9001:2015 – o que mudou na gestão de riscos", reader);
+            Assert.Contains("gestão de riscos – ", reader);
         }
 
         [Fact]

@@ -22,6 +22,7 @@ namespace LandeVel.Tests
             var opened = Open(folder, post.Link);
             Assert.Contains("=== PostReaderPage", opened);
             Assert.Contains(FeedTests.Title(post) + "\nBlog da Qualidade\n", opened);
+            Assert.Contains($"{FeedTests.Day(post)} {FeedTests.Title(post)} – {post.Excerpt}", opened);
             Assert.DoesNotContain("[browser]", opened);
 
             var other = Open(folder, "https://www.example.org/agenda/");

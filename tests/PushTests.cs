@@ -29,6 +29,7 @@ namespace LandeVel.Tests
             var screen = phone.Do("notification 1001");
             Assert.Contains("PostReaderPage", screen);
             Assert.Contains("Incerteza de medição explicada", screen);
+            Assert.Contains("explicada – ", screen);
         }
 
         [Fact]

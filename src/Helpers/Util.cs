@@ -136,8 +136,8 @@ namespace LandeVel.Helpers
 
         /// <summary>
         /// A link to a post of the blogs opens the post in the app, found by its slug (the last
-        /// path segment) locally or else on the API. Any other link, or a post found nowhere,
-        /// opens in the browser.
+        /// path segment): a post stored with its content (a download) as it is, else from the API,
+        /// else the stored one. Any other link, or a post found nowhere, opens in the browser.
         /// </summary>
         public static async Task OpenUrl(string url)
         {
@@ -155,8 +155,8 @@ namespace LandeVel.Helpers
                         using (var conn = App.GetConnection())
                             post = new PostService(conn).GetBySlug(slug);
 
-                        if (post?.Hash == null)
-                            post = await new ApiSyncService(null).GetPostBySlug(slug);
+                        if (string.IsNullOrEmpty(post?.Content))
+                            post = await new ApiSyncService(null).GetPostBySlug(slug) ?? post;
 
                         if (post?.Hash != null)
                         {
