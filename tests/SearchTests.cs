@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using LandeVel.Models;
 using Xunit;
@@ -30,10 +31,15 @@ namespace LandeVel.Tests
             var once = Phones.Past(phone, "type Buscar PDCA", "enter");
             Assert.Single(Regex.Matches(once, "ciclo PDCA"));
 
-            var first = Phones.Past(phone, "type Buscar qualidade", "enter");
+            // A post stored from the feed's second page matches "qualidade" on the device and on the API.
+            Preferences.MetrologyBlog = false;
+            var first = Phones.Past(phone, "back", "scroll", "scroll", "tap magnify", "type Buscar qualidade", "enter");
             Assert.Contains("[Artigos]", first);
             Assert.Contains("[Podcasts]", first);
-            Assert.True(Rows(Phones.Past(phone, "scroll", "scroll")) > Rows(first));
+            var more = Phones.Past(phone, "scroll", "scroll");
+            Assert.True(Rows(more) > Rows(first));
+            var titles = Regex.Matches(first + phone.Do("scroll up") + more, @"^\d+\. (.+)$", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToList();
+            Assert.Equal(titles.Distinct(), titles);
             var podcasts = phone.Do("tap Podcasts");
             Assert.Contains("[Ouvir] | Qualicast", podcasts);
             Assert.DoesNotContain("Blog da Qualidade |", podcasts);

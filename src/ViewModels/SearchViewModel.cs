@@ -237,6 +237,8 @@ namespace LandeVel.ViewModels
                             });
                         }
                         var newList = tempPostsBuscados.Where(post => post.BlogId != EBlogs.QUALICAST).ToList();
+                        // Posts already in the list this page extends are left out, as on the first page.
+                        newList.RemoveAll(post => listArticlesViewModel.Articles.Any(listed => listed.Hash == post.Hash));
                         // IsBusy is cleared only on the success path; if a search throws, it stays
                         // true.
                         IsBusy = false;
@@ -274,6 +276,8 @@ namespace LandeVel.ViewModels
                             }
                         }
                         var newList = tempPostsPodcastsBuscado.Where(post => post.BlogId == EBlogs.QUALICAST).ToList();
+                        // Posts already in the list this page extends are left out, as on the first page.
+                        newList.RemoveAll(post => listPodcastsViewModel.Podcasts.Any(listed => listed.Hash == post.Hash));
                         IsBusy = false;
                         return newList;
                     }
