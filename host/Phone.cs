@@ -28,7 +28,7 @@ namespace LandeVel.Host
     {
         public const string Usage = "commands: tap <text|row> | tap <row> <text> | type <field> <text> | enter | toggle <label> | tab <name|n> | "
             + "card <n> | swipe <+1|-1> | scroll [up] | answer <choice> | back | offline | online | token <t> | "
-            + "push <blogId> <postLink> <title> | notification <id> | wait <seconds> | show | quit";
+            + "push <blogId> <postLink> <title> | notification <id> | photo [file] | wait <seconds> | show | quit";
 
         static Phone _current;
 
@@ -254,6 +254,9 @@ namespace LandeVel.Host
                     var data = new Dictionary<string, string> { ["BlogId"] = push[0], ["PostLink"] = push[1] };
                     App.Notification.ShowNotification(push[2], push[2], data);
                     return null;
+                case "photo":
+                    MediaPicker.PhotoPath = rest.Length > 0 ? rest : null;
+                    return "[picker] next photo: " + (rest.Length > 0 ? rest : "none");
                 case "notification":
                     if (!int.TryParse(rest, out var id))
                         return "usage: notification <id>";

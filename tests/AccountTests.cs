@@ -45,10 +45,9 @@ namespace LandeVel.Tests
             var phone = Phones.SignedIn("edita@example.com");
             var photo = Path.Combine(Phones.NewFolder(), "me.png");
             File.WriteAllBytes(photo, new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 });
-            MediaPicker.PhotoPath = photo;
             try
             {
-                Phones.Past(phone, "tab Perfil", "tap dots", "tap Editar", "type Nome Edite Souza", "type Celular 11987654321",
+                Phones.Past(phone, "photo " + photo, "tab Perfil", "tap dots", "tap Editar", "type Nome Edite Souza", "type Celular 11987654321",
                     "type Empresa Qualy", "type Telefone da empresa 1133334444", "tap camera");
                 var screen = phone.Do("type Telefone 113456789012345");
                 Assert.Contains("<2 Celular: (11)98765-4321>", screen);
@@ -60,7 +59,7 @@ namespace LandeVel.Tests
             }
             finally
             {
-                MediaPicker.PhotoPath = null;
+                phone.Do("photo");
             }
 
             var user = ApiUser("edita@example.com");
