@@ -201,15 +201,7 @@ namespace LandeVel.ViewModels
             if (null == token)
                 return;
 
-            QualiexAuth.Settings.AccessToken = token.AccessToken;
-            QualiexAuth.Settings.IdToken = token.IdToken;
-            QualiexAuth.Settings.UserIdentifier = token.UserIdentifier;
-            QualiexAuth.Settings.Email = token.UserEmail;
-            QualiexAuth.Settings.Name = token.UserName;
-
-            User.IdentIdentifier = token.UserIdentifier;
-            User.Name = token.UserName;
-            User.IdentEmail = token.UserEmail;
+            StoreIdentity(token);
 
             // The user fields must be set before this call, because it saves the user data that
             // was just assigned.
@@ -219,6 +211,22 @@ namespace LandeVel.ViewModels
             // Replacing MainPage, rather than pushing a page, drops the sign-up screens so Back
             // cannot return to them.
             Application.Current.MainPage = new VENavigationPage(new MainPage(null));
+        }
+
+        /// <summary>
+        /// Stores the signed-in identity for the auth client and the app's user; sign-in uses it too.
+        /// </summary>
+        public static void StoreIdentity(Token token)
+        {
+            QualiexAuth.Settings.AccessToken = token.AccessToken;
+            QualiexAuth.Settings.IdToken = token.IdToken;
+            QualiexAuth.Settings.UserIdentifier = token.UserIdentifier;
+            QualiexAuth.Settings.Email = token.UserEmail;
+            QualiexAuth.Settings.Name = token.UserName;
+
+            User.IdentIdentifier = token.UserIdentifier;
+            User.Name = token.UserName;
+            User.IdentEmail = token.UserEmail;
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
-using LandeVel.Models;
 using LandeVel.Resources;
 using LandeVel.Services;
+using LandeVel.ViewModels;
 using Microsoft.AppCenter.Crashes;
 using QualiexAuth;
 using Xamarin.Forms;
@@ -70,7 +70,7 @@ namespace LandeVel.Views
 
                 if (token != null)
                 {
-                    SaveCredentials(token);
+                    SignUpViewModel.StoreIdentity(token);
 
                     // One connection a call: GetMyLists closes the one it is given.
                     await new ApiSyncService(null).GetPreferences(token.UserIdentifier);
@@ -95,22 +95,6 @@ namespace LandeVel.Views
 
             // Replacing the root drops the sign-in screens, so Back cannot return to them.
             Application.Current.MainPage = new VENavigationPage(new MainPage(null));
-        }
-
-        /// <summary>
-        /// Stores the identity as SignUpViewModel.SaveCredentials does.
-        /// </summary>
-        static void SaveCredentials(Token token)
-        {
-            QualiexAuth.Settings.AccessToken = token.AccessToken;
-            QualiexAuth.Settings.IdToken = token.IdToken;
-            QualiexAuth.Settings.UserIdentifier = token.UserIdentifier;
-            QualiexAuth.Settings.Email = token.UserEmail;
-            QualiexAuth.Settings.Name = token.UserName;
-
-            User.IdentIdentifier = token.UserIdentifier;
-            User.Name = token.UserName;
-            User.IdentEmail = token.UserEmail;
         }
 
         void SetBusy(bool busy)
