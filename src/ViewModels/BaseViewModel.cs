@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using Xamarin.Forms;
 
 namespace LandeVel.ViewModels
 {
@@ -38,6 +39,33 @@ namespace LandeVel.ViewModels
             onChanged?.Invoke();
             OnPropertyChanged(propertyName);
             return true;
+        }
+
+        /// <summary>
+        /// A tab's header for the paged pages: a bold label that runs select when tapped.
+        /// </summary>
+        protected static View TabButton(string text, Action select)
+        {
+            var label = new Label
+            {
+                Text = text,
+                BackgroundColor = Color.Transparent,
+                FontAttributes = FontAttributes.Bold,
+                FontSize = 34
+            };
+            label.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(select) });
+            return label;
+        }
+
+        /// <summary>
+        /// The header of the tab shown gets the primary colour and the others the disabled one.
+        /// </summary>
+        protected static void SetSelectedButton(IList<View> buttons, int index)
+        {
+            if (buttons == null) return;
+
+            for (int i = 0; i < buttons.Count; i++)
+                buttons[i].SetDynamicResource(Label.TextColorProperty, i == index ? "PrimaryTextColor" : "PrimaryDisableTextColor");
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -23,7 +23,7 @@ namespace LandeVel.ViewModels
         public int SelectedIndex
         {
             get => _selectedIndex;
-            set => SetProperty(ref _selectedIndex, value, onChanged: () => SetSelectedButton(value));
+            set => SetProperty(ref _selectedIndex, value, onChanged: () => SetSelectedButton(Buttons, value));
         }
 
         public Command SearchCommand { get; }
@@ -42,39 +42,15 @@ namespace LandeVel.ViewModels
 
             Buttons = new ObservableCollection<View>
             {
-                CreateButton(AppResources.Articles, 0),
-                CreateButton(AppResources.Podcasts, 1)
+                TabButton(AppResources.Articles, () => SelectedIndex = 0),
+                TabButton(AppResources.Podcasts, () => SelectedIndex = 1)
             };
             foreach (var button in Buttons)
                 ThisPage.AddButton(button);
-            SetSelectedButton(0);
+            SetSelectedButton(Buttons, 0);
 
             SearchCommand = new Command(() => Application.Current.MainPage.Navigation.PushAsync(new SearchPage()));
             RefreshCommand = new Command(ExecuteRefreshCommand);
-        }
-
-        View CreateButton(string text, int index)
-        {
-            var label = new Label
-            {
-                Text = text,
-                BackgroundColor = Color.Transparent,
-                FontAttributes = FontAttributes.Bold,
-                FontSize = 34
-            };
-            label.GestureRecognizers.Add(new TapGestureRecognizer
-            {
-                Command = new Command(() => SelectedIndex = index)
-            });
-            return label;
-        }
-
-        void SetSelectedButton(int index)
-        {
-            if (Buttons == null) return;
-
-            for (int i = 0; i < Buttons.Count; i++)
-                Buttons[i].SetDynamicResource(Label.TextColorProperty, i == index ? "PrimaryTextColor" : "PrimaryDisableTextColor");
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace LandeVel.ViewModels
         public int SelectedIndex
         {
             get => _selectedIndex;
-            set => SetProperty(ref _selectedIndex, value, onChanged: () => SetSelectedButton(value));
+            set => SetProperty(ref _selectedIndex, value, onChanged: () => SetSelectedButton(Buttons, value));
         }
 
         private string _message;
@@ -115,31 +115,15 @@ namespace LandeVel.ViewModels
 
             MessageVisible = !posts.Any();
             SelectedIndex = 0;
-            SetSelectedButton(0);
+            SetSelectedButton(Buttons, 0);
         }
 
         void AddButton(string text)
         {
             int index = Buttons.Count;
-            var label = new Label
-            {
-                Text = text,
-                BackgroundColor = Color.Transparent,
-                FontAttributes = FontAttributes.Bold,
-                FontSize = 34
-            };
-            label.GestureRecognizers.Add(new TapGestureRecognizer
-            {
-                Command = new Command(() => SelectedIndex = index)
-            });
+            var label = TabButton(text, () => SelectedIndex = index);
             Buttons.Add(label);
             ThisPage.AddButton(label);
-        }
-
-        void SetSelectedButton(int index)
-        {
-            for (int i = 0; i < Buttons.Count; i++)
-                Buttons[i].SetDynamicResource(Label.TextColorProperty, i == index ? "PrimaryTextColor" : "PrimaryDisableTextColor");
         }
 
         async void ExecuteMenuCommand()
