@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 using LandeVel.Enums;
@@ -235,7 +237,7 @@ namespace LandeVel.Tests
             await new UserActionService(db).SetDateFavored("b1p01", DateTimeOffset.UtcNow);
             new MyListService(db).Import(new System.Collections.Generic.List<MyList> { new MyList { Identifier = "l1", Name = "Local", UserIdentifier = "conta-sem-api" } });
 
-            foreach (var url in new[] { PushTests.ClosedApiUrl(), Api.Root + "nada/" })
+            foreach (var url in new[] { PushTests.ClosedApiUrl(), Api.Root + "nada/", ErrorApiUrl() })
             {
                 AppSettings.ApiUrl = url;
                 ApiSyncService Sync() => new ApiSyncService(App.GetConnection());
@@ -256,6 +258,26 @@ namespace LandeVel.Tests
                 Assert.False(AppSettings.FCMTokenSended);
                 Assert.Equal("Local", User.Name);
             }
+        }
+
+        /// <summary>An API address that answers every request with a server error and a JSON body.</summary>
+        static string ErrorApiUrl()
+        {
+            var url = PushTests.ClosedApiUrl();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var context = await listener.GetContextAsync();
+                    context.Response.StatusCode = 500;
+                    await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("{\"Message\":\"Erro interno\"}"));
+                    context.Response.Close();
+                }
+            });
+            return url;
         }
 
         static System.Collections.Generic.List<UserAction> Actions()

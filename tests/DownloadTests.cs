@@ -50,7 +50,14 @@ namespace LandeVel.Tests
         public void DownloadedPodcastPlaysFromTheSavedFile()
         {
             var phone = Phones.SignedIn("t2-podcast@example.com");
-            Phones.Past(phone, "tap Podcasts", "tap 2", "tap BAIXAR");
+            // Where the file can't be saved, the episode keeps its web address.
+            var downloads = Path.Combine(Phone.DefaultDataFolder, "downloads");
+            File.WriteAllText(downloads, "");
+            Phones.Past(phone, "tap Podcasts", "tap 3", "tap BAIXAR");
+            Assert.StartsWith("http", Stored("b2p03").Podcast);
+            File.Delete(downloads);
+
+            Phones.Past(phone, "back", "tap 2", "tap BAIXAR");
 
             var file = Stored("b2p02").Podcast;
             Assert.True(Preferences.IsDownloaded("b2p02"));
@@ -77,6 +84,13 @@ namespace LandeVel.Tests
             Assert.Contains("Baixando postagens: Baixando postagem 2/2", said);
             Assert.Contains("Postagens baixadas: 2 postagens baixadas", said);
             Assert.Equal("b3p01::b1p02::", Preferences.DownloadPosts);
+            Assert.Equal("", AppSettings.DownloadQueue);
+
+            // A post without a hash fails and the queue goes on.
+            DownloaderService.Instance.AddToDownload(new Post { Title = "Sem hash" });
+            DownloaderService.Instance.AddToDownload(Stored("b1p03"));
+            phone.Do("show");
+            Assert.True(Preferences.IsDownloaded("b1p03"));
             Assert.Equal("", AppSettings.DownloadQueue);
         }
 

@@ -167,14 +167,14 @@ namespace LandeVel.Models
         }
 
         /// <summary>
-        /// Blanks every profile field. Birthday is set to DateTime.MinValue rather than null, so
-        /// the key stays and later reads return that date.
+        /// Blanks every profile field. Birthday is set to null, which removes its key, so later
+        /// reads return null.
         /// </summary>
         public static void Logout()
         {
             AppleEmail = "";
             AppleIdentifier = "";
-            Birthday = DateTime.MinValue;
+            Birthday = null;
             CompanyName = "";
             CompanyPhoneNumber = "";
             GoogleEmail = "";

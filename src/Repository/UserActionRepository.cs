@@ -21,9 +21,9 @@ namespace LandeVel.Repository
             catch (Exception ex)
             {
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
-                // On error returns a blank action, not null, so the Set methods fill that object
-                // instead of calling CreateNew.
-                return new UserAction();
+                // The error goes on to the caller: the Set methods then return false instead of
+                // storing a blank action.
+                throw;
             }
         }
 

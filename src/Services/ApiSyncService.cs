@@ -208,7 +208,7 @@ namespace LandeVel.Services
             var blog = Util.GetStringRequestBlog(blogs);
             // Search results are shaped like the other post lists but are not written to the
             // cache. They use pages of 10 instead of 15. A failure gives an empty list.
-            var posts = await Response<List<Post>>(Method.GET, "post", $"/search?text={text}&blogs={blog}&page={page}&limit=10");
+            var posts = await Response<List<Post>>(Method.GET, "post", $"/search?text={Uri.EscapeDataString(text)}&blogs={blog}&page={page}&limit=10");
 
             if (posts == null)
                 return new List<Post>();
@@ -235,8 +235,8 @@ namespace LandeVel.Services
 
         /// <summary>
         /// Shared GET helper. Any exception is reported to crash monitoring and turned into null,
-        /// so callers treat null as "request failed". The status code is not checked, so the
-        /// response body is deserialized whatever the status.
+        /// so callers treat null as "request failed". An error status gives null too: its body is
+        /// not the object asked for.
         /// </summary>
         public static async Task<T> Response<T>(
             Method httpMethod,
@@ -252,7 +252,10 @@ namespace LandeVel.Services
                 var client = new RestClient(api ?? API_VE);
                 var request = new RestRequest(method + param, httpMethod);
                 request.AddHeader("Accept", mediaType);
-                return JsonToObject<T>((await client.ExecuteTaskAsync<T>(request)).Content);
+                var response = await client.ExecuteTaskAsync<T>(request);
+                if ((int)response.StatusCode < 200 || (int)response.StatusCode > 299)
+                    return default;
+                return JsonToObject<T>(response.Content);
             }
             catch (Exception ex)
             {
@@ -329,8 +332,9 @@ namespace LandeVel.Services
         {
             var user = await Response<UserDto>(Method.GET, "user", "/getUser?identifier=" + hash + "&preferences=true");
 
-            // A failed fetch leaves the local profile and preferences as they were.
-            if (user == null)
+            // A failed fetch, or an answer without the preferences asked for, leaves the local
+            // profile and preferences as they were.
+            if (user?.Preferences == null)
                 return;
             // Every field is overwritten with the server's value, including nulls.
             User.Name = user.Name;

@@ -32,6 +32,11 @@ namespace LandeVel.Services
         public static List<Post> DownloadedQueue { get; set; }
         public static List<Post> FailedDownloadQueue { get; set; }
         public static int DownloadPosition { get; set; } = 0;
+        /// <summary>
+        /// Taken by AddToDownload and by the loop wherever it reads or empties the queues, as the
+        /// loop runs on another thread.
+        /// </summary>
+        private static readonly object queueLock = new object();
 
         public static DownloaderService Instance
         {
@@ -52,21 +57,24 @@ namespace LandeVel.Services
 
         public void AddToDownload(Post post)
         {
-            if (!DownloadQueue.Any(p => p.Hash == post.Hash))
+            lock (queueLock)
             {
-                DownloadQueue.Add(post);
-                // Persisted as a hash list so the queue survives restarts.
-                AppSettings.DownloadQueue = DownloadQueue?.Select(d => d.Hash).ToArray().ArrayStringToString();
-
-                // Only the first post in an empty queue starts the loop; later posts join the loop
-                // already running and only refresh the progress notification.
-                if (DownloadQueue.Count == 1)
+                if (!DownloadQueue.Any(p => p.Hash == post.Hash))
                 {
-                    DownloadPost();
-                    return;
-                }
+                    DownloadQueue.Add(post);
+                    // Persisted as a hash list so the queue survives restarts.
+                    AppSettings.DownloadQueue = DownloadQueue?.Select(d => d.Hash).ToArray().ArrayStringToString();
 
-                ShowDownloadNotification();
+                    // Only the first post in an empty queue starts the loop; later posts join the loop
+                    // already running and only refresh the progress notification.
+                    if (DownloadQueue.Count == 1)
+                    {
+                        DownloadPost();
+                        return;
+                    }
+
+                    ShowDownloadNotification();
+                }
             }
         }
 
@@ -84,19 +92,22 @@ namespace LandeVel.Services
             DownloadPost();
         }
 
-        private void DownloadPost()
+        private async void DownloadPost()
         {
             try
             {
-                Task.Run(async () =>
+                await Task.Run(async () =>
                 {
                     // The loop walks DownloadQueue by index from the start.
                     DownloadPosition = 0;
+                    bool pending;
                     do
                     {
                         ShowDownloadNotification();
 
-                        var posthash = DownloadQueue[DownloadPosition];
+                        Post posthash;
+                        lock (queueLock)
+                            posthash = DownloadQueue[DownloadPosition];
                         if (!string.IsNullOrWhiteSpace(posthash.Hash))
                         {
                             var result = false;
@@ -110,17 +121,20 @@ namespace LandeVel.Services
 
                             if (result)
                             {
-                                DownloadedQueue.Add(posthash);
-
-                                var downloaded = DownloadedQueue.Select(dd => dd.Hash).ToList();
-                                var pendingDownload = DownloadQueue.Where(s => !downloaded.Contains(s.Hash)).ToList();
-
-                                if (pendingDownload.Any())
+                                lock (queueLock)
                                 {
-                                    // Only hashes not yet downloaded are persisted, so a restart
-                                    // through ContinuePendingDownload resumes with the remaining
-                                    // posts.
-                                    AppSettings.DownloadQueue = pendingDownload?.Select(d => d.Hash).ToArray().ArrayStringToString();
+                                    DownloadedQueue.Add(posthash);
+
+                                    var downloaded = DownloadedQueue.Select(dd => dd.Hash).ToList();
+                                    var pendingDownload = DownloadQueue.Where(s => !downloaded.Contains(s.Hash)).ToList();
+
+                                    if (pendingDownload.Any())
+                                    {
+                                        // Only hashes not yet downloaded are persisted, so a restart
+                                        // through ContinuePendingDownload resumes with the remaining
+                                        // posts.
+                                        AppSettings.DownloadQueue = pendingDownload?.Select(d => d.Hash).ToArray().ArrayStringToString();
+                                    }
                                 }
                             }
                             else
@@ -131,22 +145,50 @@ namespace LandeVel.Services
 
                             DownloadPosition++;
                         }
-                    }
-                    while (DownloadQueue.Count > DownloadedQueue.Count + FailedDownloadQueue.Count);
+                        else
+                        {
+                            // A post without a hash can't be fetched: it counts as failed, and the
+                            // loop moves on.
+                            FailedDownloadQueue.Add(posthash);
+                            DownloadPosition++;
+                        }
 
-                    ClearDownloadNotification();
-                    ShowDownloadedNotification();
-                    // Cleared only after ShowDownloadedNotification, which reads
-                    // DownloadedQueue.Count for this run.
-                    DownloadedQueue.Clear();
-                    DownloadQueue.Clear();
-                    AppSettings.DownloadQueue = string.Empty;
-                    FailedDownloadQueue.Clear();
+                        // The end is decided under the lock AddToDownload takes, so a post queued
+                        // meanwhile either joins this run or finds the queue empty and starts the next.
+                        lock (queueLock)
+                        {
+                            pending = DownloadQueue.Count > DownloadedQueue.Count + FailedDownloadQueue.Count;
+                            if (!pending)
+                            {
+                                ClearDownloadNotification();
+                                ShowDownloadedNotification();
+                                // Cleared only after ShowDownloadedNotification, which reads
+                                // DownloadedQueue.Count for this run.
+                                DownloadedQueue.Clear();
+                                DownloadQueue.Clear();
+                                AppSettings.DownloadQueue = string.Empty;
+                                FailedDownloadQueue.Clear();
+                            }
+                        }
+                    }
+                    while (pending);
 
                     await Task.Delay(800);
                 });
             }
-            catch (Exception t) { Crashes.TrackError(t); }
+            catch (Exception t)
+            {
+                Crashes.TrackError(t);
+                // The run ends here: the queues are emptied so the next post queued starts a new
+                // loop; AppSettings.DownloadQueue keeps the posts left for the next start.
+                ClearDownloadNotification();
+                lock (queueLock)
+                {
+                    DownloadedQueue.Clear();
+                    DownloadQueue.Clear();
+                    FailedDownloadQueue.Clear();
+                }
+            }
         }
 
         private void ShowDownloadNotification()
@@ -215,7 +257,7 @@ namespace LandeVel.Services
                     return false;
                 }
 
-                new UserActionService(App.GetConnection()).SetDateDownloaded(post.Hash, DateTimeOffset.UtcNow);
+                new UserActionService(conn).SetDateDownloaded(post.Hash, DateTimeOffset.UtcNow);
                 Preferences.AddPostInDownload(post.Hash);
 
                 return true;
@@ -253,8 +295,9 @@ namespace LandeVel.Services
                     };
                 });
 
-                // The local path replaces the remote address in post.Podcast.
-                return File.DestinationPathName;
+                // The local path replaces the remote address in post.Podcast only when the file
+                // is complete; a failed or canceled download keeps the remote address.
+                return File.Status == DownloadFileStatus.COMPLETED ? File.DestinationPathName : post.Podcast;
             }
             catch (Exception ex)
             {

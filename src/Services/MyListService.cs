@@ -121,10 +121,10 @@ namespace LandeVel.Services
 
         public async Task<bool> DeletePostFromList(MyList myList, Post post)
         {
-            // Ordinal search finds the first occurrence, which may sit inside a longer hash.
-            // Length + 1 also drops the trailing colon, e.g. removing "b2" from "a1:b2:c3:" gives
-            // "a1:c3:".
-            int startIndex = myList.Posts.IndexOf(post.Hash, StringComparison.Ordinal);
+            // The hash is found as a whole entry, not inside a longer hash: the colon before it
+            // (or the start) and the one after it must be there. Length + 1 also drops the
+            // trailing colon, e.g. removing "b2" from "a1:b2:c3:" gives "a1:c3:".
+            int startIndex = (":" + myList.Posts).IndexOf(":" + post.Hash + ":", StringComparison.Ordinal);
 
             if (startIndex >= 0)
                 myList.Posts = myList.Posts.Remove(startIndex, post.Hash.Length + 1);

@@ -108,7 +108,9 @@ namespace LandeVel.Services
             if (!string.IsNullOrWhiteSpace(hashLocal))
                 post = GetByHash(hashLocal);
 
-            // A null post, passed or not found by hashLocal, throws here.
+            // A null post, passed or not found by hashLocal, saves nothing.
+            if (post == null)
+                return false;
             post.PlaybackTime = time;
 
             //Salvar no Local
