@@ -115,7 +115,8 @@ namespace LandeVel
             // Retries a token that earlier failed to send, on every start.
             if (!string.IsNullOrWhiteSpace(AppSettings.FCMToken) && !AppSettings.FCMTokenSended)
             {
-                ApiSyncService service = new ApiSyncService(GetConnection());
+                using var connection = GetConnection();
+                ApiSyncService service = new ApiSyncService(connection);
                 service.SendFCMToken();
             }
 
@@ -127,7 +128,8 @@ namespace LandeVel
             // Marking it unsent lets OnStart retry if this send fails.
             AppSettings.FCMTokenSended = false;
 
-          ApiSyncService service = new ApiSyncService(GetConnection());
+            using var connection = GetConnection();
+          ApiSyncService service = new ApiSyncService(connection);
             service.SendFCMToken();
 
         }

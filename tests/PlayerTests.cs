@@ -53,6 +53,8 @@ namespace LandeVel.Tests
             Assert.Contains("[player] seek to 00:00:02", Since(mark));
             Assert.Contains("[dark_close]", screen);
             Assert.DoesNotContain("[dark_close]", again.Do("tap dark_close"));
+            // Played to its end, the episode shows the play button again.
+            Assert.Contains("[dark_play_circle]", Phones.Past(again, "tap 8 Ouvir", "wait 6"));
             Assert.Empty(again.Errors);
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using LandeVel.Enums;
+using LandeVel.Helpers;
 using LandeVel.Host;
 using LandeVel.Models;
 using LandeVel.Services;
@@ -34,6 +35,18 @@ namespace LandeVel.Tests
             Assert.DoesNotContain("[Marcar como lida]", phone.Do("tap dots"));
             using (var conn = App.GetConnection())
                 Assert.True(new UserActionService(conn).GetByPostHash("b1p04").DateRead > DateTimeOffset.UtcNow.AddMinutes(-2));
+
+            // A post stored with its body shows its web image; with the API down, a post stored
+            // without its body opens as stored.
+            var stored = FeedTests.Seed.Posts.First(p => p.Hash == "b1p05");
+            using (var conn = App.GetConnection())
+                conn.Execute("UPDATE posts SET Content = ? WHERE Hash = ?", "<p>Guardado</p>", stored.Hash);
+            Phones.Past(phone, "answer Cancelar", "back", "tap " + FeedTests.Title(stored));
+            Assert.EndsWith("/images/b1p05.png", ((UriImageSource)((PostReaderPage)Shown(phone)).PostReaderViewModel.ImagePost).Uri.ToString());
+            var other = FeedTests.Seed.Posts.First(p => p.Hash == "b1p06");
+            AppSettings.ApiUrl = PushTests.ClosedApiUrl();
+            Assert.Contains(FeedTests.Title(other) + "\nBlog da Qualidade\n", Phones.Past(phone, "back", "tap " + FeedTests.Title(other)));
+            Assert.Empty(phone.Errors);
         }
 
         [Fact]

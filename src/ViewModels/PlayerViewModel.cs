@@ -156,7 +156,7 @@ namespace LandeVel.ViewModels
             MyList = myList;
         }
 
-        public void SetPost(Post post)
+        public async void SetPost(Post post)
         {
             if(post == null)
                 return;
@@ -174,17 +174,17 @@ namespace LandeVel.ViewModels
             Post = post;
 
             // Order matters here. The reset stops the previous episode and restores 1x speed
-            // before the new post is handed to the service.
-            ResetPlayer();
+            // before the new post is handed to the service, so it is awaited.
+            await ResetPlayer();
 
             InitPlayer();
         }
 
         /// <summary>
-        /// Callers cannot await this method. The stop and pause calls may still be running when the
-        /// caller's next statement executes.
+        /// The stop and pause calls may still be running when a caller that does not await this
+        /// method executes its next statement.
         /// </summary>
-        private async void ResetPlayer()
+        private async Task ResetPlayer()
         {
             Initialized = false;
 
@@ -259,6 +259,8 @@ namespace LandeVel.ViewModels
             PodcastService.Instance.OnMediaItemFinished(async(sender, e) =>
             {
                 await PodcastService.Instance.StopPodcast();
+                // The button shows play again, and its first tap plays.
+                Playing = false;
             });
         }
 
@@ -319,8 +321,8 @@ namespace LandeVel.ViewModels
 
             // The episode counts as listened at 90% of its length. In a 40-minute episode, 36:00
             // or later marks it. A zero position is excluded so nothing is marked before playback
-            // has a position.
-            if (currentTime == 0 || currentTime < duration * 0.9) return;
+            // has a position, and a zero length until the media's length is known.
+            if (currentTime == 0 || duration == 0 || currentTime < duration * 0.9) return;
             if (Preferences.IsRead(Post.Hash)) return;
             // The local read flag is written only after the service accepts the mark. The IsRead
             // check makes the message fire at most once per episode.

@@ -230,9 +230,9 @@ namespace LandeVel.ViewModels
 
 		public void StartTimer()
 		{
-			// QUALICAST posts never start the read timer, so they are not marked read by time
-			// spent on the page.
-			if (Post != null && Post.BlogId == EBlogs.QUALICAST)
+			// QUALICAST posts, and a post that could not be loaded, never start the read timer, so
+			// they are not marked read by time spent on the page.
+			if (Post == null || Post.BlogId == EBlogs.QUALICAST)
 			{
 				return;
 			}
@@ -348,14 +348,15 @@ namespace LandeVel.ViewModels
 
                     Post post = await ServicePostList.GetPost(hash);
 
-                    Post = post;
+                    // A failed fetch gives a post without a hash: the stored one, if any, stays.
+                    Post = post.Hash != null ? post : Post;
 
-                    ImagePost = Post.Image;
+                    ImagePost = Post?.Image;
                 }
 
                 // A post marked as downloaded but without content is queued again so the stored
                 // copy is completed.
-                if (Preferences.IsDownloaded(hash) && string.IsNullOrWhiteSpace(Post.Content))
+                if (Post != null && Preferences.IsDownloaded(hash) && string.IsNullOrWhiteSpace(Post.Content))
                 {
                     DownloaderService.Instance.AddToDownload(Post);
                 }
@@ -364,6 +365,10 @@ namespace LandeVel.ViewModels
                 if (Post != null && !Post.Image.Contains("http"))
                 {
                     ImagePost = Post.Image.ConvertBase64ToImageSource();
+                }
+                else if (Post != null)
+                {
+                    ImagePost = Post.Image;
                 }
             }
         }

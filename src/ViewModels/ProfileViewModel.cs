@@ -66,8 +66,8 @@ namespace LandeVel.ViewModels
             else
             {
                 string action = await Application.Current.MainPage.DisplayActionSheet(AppResources.Profile, AppResources.Close, null, AppResources.Edit, AppResources.Exit);
-                // Null means the action sheet was dismissed without picking an option.
-                if (action == null)
+                // Null, or Close, means the action sheet was dismissed without picking an option.
+                if (action == null || action.Equals(AppResources.Close))
                 {
                     return;
                 }
@@ -123,7 +123,8 @@ namespace LandeVel.ViewModels
 
         public void SavePreferences()
         {
-            var service = new ApiSyncService(App.GetConnection());
+            using var conn = App.GetConnection();
+            var service = new ApiSyncService(conn);
             service.SaveUserData();
         }
 

@@ -161,6 +161,8 @@ namespace LandeVel.ViewModels
             ThisPage.ClearButtons();
             Buttons.Clear();
             var searchPost = new List<Post>();
+            // Later pages search for the text of this search, even if the box was edited since.
+            var searchedText = SearchText;
             using (var conn = App.GetConnection())
             {
                 if (!string.IsNullOrWhiteSpace(SearchText))
@@ -223,14 +225,14 @@ namespace LandeVel.ViewModels
                     PageArticles += 1;
                     using (var conn = App.GetConnection())
                     {
-                        var postsBuscados = await new PostService(conn).Search(SearchText, EBlogsArticle, PageArticles);
+                        var postsBuscados = await new PostService(conn).Search(searchedText, EBlogsArticle, PageArticles);
                         var tempPostsBuscados = postsBuscados;
 
                         // Same rule as the first page: only fill from the API when the local page
                         // is short of 20 posts.
                         if (App.IsConnected && tempPostsBuscados.Count() < 20)
                         {
-                            (await new ApiSyncService(conn).SearchAPI(SearchText, EBlogsArticle, PageArticles)).ForEach(post =>
+                            (await new ApiSyncService(conn).SearchAPI(searchedText, EBlogsArticle, PageArticles)).ForEach(post =>
                             {
                                 if (tempPostsBuscados.Any(p => p.Hash == post.Hash)) return;
                                 tempPostsBuscados.Add(post);
@@ -261,14 +263,14 @@ namespace LandeVel.ViewModels
                     PagePodcasts += 1;
                     using (var conn = App.GetConnection())
                     {
-                        var postPodcastsBuscado = await new PostService(conn).Search(SearchText, eBlogsQualicast, PagePodcasts);
+                        var postPodcastsBuscado = await new PostService(conn).Search(searchedText, eBlogsQualicast, PagePodcasts);
                         var tempPostsPodcastsBuscado = postPodcastsBuscado;
 
                         if (App.IsConnected)
                         {
                             if (tempPostsPodcastsBuscado.Count() < 20)
                             {
-                                (await new ApiSyncService(conn).SearchAPI(SearchText, eBlogsQualicast, PagePodcasts)).ForEach(post =>
+                                (await new ApiSyncService(conn).SearchAPI(searchedText, eBlogsQualicast, PagePodcasts)).ForEach(post =>
                                 {
                                     if (tempPostsPodcastsBuscado.Any(p => p.Hash == post.Hash)) return;
                                     tempPostsPodcastsBuscado.Add(post);

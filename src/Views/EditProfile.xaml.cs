@@ -57,7 +57,8 @@ namespace LandeVel.Views
 
             // Saves from the static User fields set just above, so those assignments must stay
             // ahead of this call.
-            new ApiSyncService(App.GetConnection()).SaveUserData();
+            using (var conn = App.GetConnection())
+                new ApiSyncService(conn).SaveUserData();
             
             // Pops from the navigation stack of the app's main page, not this page's own
             // Navigation, so it assumes this page sits on top of that stack.

@@ -60,15 +60,15 @@ namespace LandeVel.Views
         }
         internal async Task AnimateBackwardButton()
         {
-            // ConfigureAwait(false) means the Rotation reset may run off the UI thread.
-            await backwardBtn.RotateTo(-360, 250).ConfigureAwait(false);
+            // The Rotation reset runs back on the UI thread.
+            await backwardBtn.RotateTo(-360, 250);
             // Reset to 0 so the next tap spins a full turn again instead of rotating to an angle
             // already reached.
             backwardBtn.Rotation = 0;
         }
         internal async Task AnimateForwardButton()
         {
-            await forwardBtn.RotateTo(360, 250).ConfigureAwait(false);
+            await forwardBtn.RotateTo(360, 250);
             forwardBtn.Rotation = 0;
         }
         /// <summary>
