@@ -361,14 +361,11 @@ namespace LandeVel.ViewModels
                     DownloaderService.Instance.AddToDownload(Post);
                 }
 
-                // An image string without "http" is treated as base64 data rather than a link.
-                if (Post != null && !Post.Image.Contains("http"))
+                // ConvertBase64ToImageSource takes a web address as a link and anything else as
+                // base64 data.
+                if (Post != null)
                 {
                     ImagePost = Post.Image.ConvertBase64ToImageSource();
-                }
-                else if (Post != null)
-                {
-                    ImagePost = Post.Image;
                 }
             }
         }
