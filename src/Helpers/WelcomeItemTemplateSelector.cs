@@ -16,10 +16,10 @@ namespace LandeVel.Helpers
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
-            var viewModel = (string)item;
+            var slide = (string)item;
             var welcome = (CoverFlowView)container;
 
-            switch (viewModel)
+            switch (slide)
             {
                 case "first": return First;
                 case "second": return Second;

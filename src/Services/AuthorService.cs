@@ -18,20 +18,20 @@ namespace LandeVel.Services
 
         public List<Author> Get()
         {
-            var u = new UnitOfWork(Connection);
-            return u.AuthorRepository.Get();
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.AuthorRepository.Get();
         }
 
         public Author GetByHash(string hash)
         {
-            var u = new UnitOfWork(Connection);
-            return u.AuthorRepository.GetByHash(hash);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.AuthorRepository.GetByHash(hash);
         }
 
         public List<Author> GetByHashes(string hashes)
         {
-            var u = new UnitOfWork(Connection);
-            return u.AuthorRepository.GetByHashes(hashes);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.AuthorRepository.GetByHashes(hashes);
         }
 
         /// <summary>
@@ -40,8 +40,8 @@ namespace LandeVel.Services
         /// </summary>
         public bool Import(List<Author> authors)
         {
-            var u = new UnitOfWork(Connection);
-            return u.AuthorRepository.Import(authors);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.AuthorRepository.Import(authors);
         }
     }
 }

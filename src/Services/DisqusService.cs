@@ -13,11 +13,11 @@ namespace LandeVel.Services
     {
         public Disqus Disqus = new Disqus();
 
-        public bool Mode = true;
+        public bool DarkMode = true;
 
-        public DisqusService(bool mode)
+        public DisqusService(bool darkMode)
         {
-            Mode = mode;
+            DarkMode = darkMode;
         }
 
         /// <summary>
@@ -36,16 +36,16 @@ namespace LandeVel.Services
             Assembly assembly = typeof(LandeVel.Views.MainPage).GetTypeInfo().Assembly;
             // Resource name is namespace plus folder plus file; renaming or moving disqus.html
             // makes this return null.
-            var index = assembly.GetManifestResourceStream("LandeVel.Resources.disqus.html");
+            var stream = assembly.GetManifestResourceStream("LandeVel.Resources.disqus.html");
 
             //ler o conteúdo
             var text = "";
-            using (var reader = new StreamReader(index))
+            using (var reader = new StreamReader(stream))
             {
                 text = reader.ReadToEnd();
             }
 
-            if (Mode)
+            if (DarkMode)
             {
                 // Only an exact match of this white background is swapped for the dark one; other
                 // spellings stay white.

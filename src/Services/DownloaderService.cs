@@ -105,15 +105,15 @@ namespace LandeVel.Services
                     {
                         ShowDownloadNotification();
 
-                        Post posthash;
+                        Post queuedPost;
                         lock (queueLock)
-                            posthash = DownloadQueue[DownloadPosition];
-                        if (!string.IsNullOrWhiteSpace(posthash.Hash))
+                            queuedPost = DownloadQueue[DownloadPosition];
+                        if (!string.IsNullOrWhiteSpace(queuedPost.Hash))
                         {
                             var result = false;
                             // The queued post supplies only its hash and title; the full post is
                             // fetched again from the API.
-                            var post = await new ApiSyncService(null).GetPost(posthash.Hash);
+                            var post = await new ApiSyncService(null).GetPost(queuedPost.Hash);
                             if (post != null)
                             {
                                 result = await DownloadPost(post);
@@ -123,7 +123,7 @@ namespace LandeVel.Services
                             {
                                 lock (queueLock)
                                 {
-                                    DownloadedQueue.Add(posthash);
+                                    DownloadedQueue.Add(queuedPost);
 
                                     var downloaded = DownloadedQueue.Select(dd => dd.Hash).ToList();
                                     var pendingDownload = DownloadQueue.Where(s => !downloaded.Contains(s.Hash)).ToList();
@@ -139,7 +139,7 @@ namespace LandeVel.Services
                             }
                             else
                             {
-                                FailedDownloadQueue.Add(posthash);
+                                FailedDownloadQueue.Add(queuedPost);
                                 ShowFailedDownloadNotification();
                             }
 
@@ -149,7 +149,7 @@ namespace LandeVel.Services
                         {
                             // A post without a hash can't be fetched: it counts as failed, and the
                             // loop moves on.
-                            FailedDownloadQueue.Add(posthash);
+                            FailedDownloadQueue.Add(queuedPost);
                             DownloadPosition++;
                         }
 
@@ -176,9 +176,9 @@ namespace LandeVel.Services
                     await Task.Delay(800);
                 });
             }
-            catch (Exception t)
+            catch (Exception ex)
             {
-                Crashes.TrackError(t);
+                Crashes.TrackError(ex);
                 // The run ends here: the queues are emptied so the next post queued starts a new
                 // loop; AppSettings.DownloadQueue keeps the posts left for the next start.
                 ClearDownloadNotification();
@@ -262,9 +262,9 @@ namespace LandeVel.Services
 
                 return true;
             }
-            catch (Exception t)
+            catch (Exception ex)
             {
-                Crashes.TrackError(t);
+                Crashes.TrackError(ex);
                 return false;
             }
         }

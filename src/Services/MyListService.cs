@@ -17,14 +17,14 @@ namespace LandeVel.Services
 
         public MyList GetByIdentifier(string identifier)
         {
-            var u = new UnitOfWork(Connection);
-            return u.MyListRepository.GetByIdentifier(identifier);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.MyListRepository.GetByIdentifier(identifier);
         }
 
         public List<MyList> GetLists()
         {
-            var u = new UnitOfWork(Connection);
-            return u.MyListRepository.GetLists();
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.MyListRepository.GetLists();
         }
 
         /// <summary>
@@ -55,8 +55,8 @@ namespace LandeVel.Services
 
             if (!success)
             {
-                var u = new UnitOfWork(Connection);
-                return u.MyListRepository.Insert(myList);
+                var unitOfWork = new UnitOfWork(Connection);
+                return unitOfWork.MyListRepository.Insert(myList);
             }
 
             return success;
@@ -80,8 +80,8 @@ namespace LandeVel.Services
             //Se Falhar
             if (!success)
             {
-                var u = new UnitOfWork(Connection);
-                return u.MyListRepository.Update(myList);
+                var unitOfWork = new UnitOfWork(Connection);
+                return unitOfWork.MyListRepository.Update(myList);
             }
 
             return success;
@@ -105,8 +105,8 @@ namespace LandeVel.Services
             //Se Falhar
             if (!success)
             {
-                var u = new UnitOfWork(Connection);
-                return u.MyListRepository.Delete(myList);
+                var unitOfWork = new UnitOfWork(Connection);
+                return unitOfWork.MyListRepository.Delete(myList);
             }
 
             return success;
@@ -114,9 +114,9 @@ namespace LandeVel.Services
 
         public async Task<bool> DeleteAll()
         {
-            var u = new UnitOfWork(Connection);
+            var unitOfWork = new UnitOfWork(Connection);
             // Local only; nothing is sent to the server.
-            return u.MyListRepository.DeleteAll();
+            return unitOfWork.MyListRepository.DeleteAll();
         }
 
         public async Task<bool> DeletePostFromList(MyList myList, Post post)
@@ -142,8 +142,8 @@ namespace LandeVel.Services
             //Se Falhar
             if (!success)
             {
-                var u = new UnitOfWork(Connection);
-                return u.MyListRepository.Update(myList);
+                var unitOfWork = new UnitOfWork(Connection);
+                return unitOfWork.MyListRepository.Update(myList);
             }
 
             return success;
@@ -165,8 +165,8 @@ namespace LandeVel.Services
             //Se Falhar
             if (!success)
             {
-                var u = new UnitOfWork(Connection);
-                return u.MyListRepository.Update(myList);
+                var unitOfWork = new UnitOfWork(Connection);
+                return unitOfWork.MyListRepository.Update(myList);
             }
 
             return success;
@@ -174,8 +174,8 @@ namespace LandeVel.Services
        
         public bool Import(List<MyList> myLists)
         {
-            var u = new UnitOfWork(Connection);
-            return u.MyListRepository.Import(myLists);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.MyListRepository.Import(myLists);
         }
 
         /// <summary>
@@ -184,14 +184,14 @@ namespace LandeVel.Services
         /// </summary>
         public List<MyList> GetListDontSync()
         {
-            var u = new UnitOfWork(Connection);
-            return u.MyListRepository.GetListDontSync();
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.MyListRepository.GetListDontSync();
         }
 
         public bool Update(MyList myList)
         {
-            var u = new UnitOfWork(Connection);
-            return u.MyListRepository.Update(myList);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.MyListRepository.Update(myList);
         }
     }
 }

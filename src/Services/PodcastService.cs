@@ -118,10 +118,10 @@ namespace LandeVel.Services
 
                 using (SQLiteConnection conn = App.GetConnection())
                 {
-                    var u = new PostService(conn);
+                    var service = new PostService(conn);
                     // Position is read after pausing so the saved ticks match where playback
                     // stopped.
-                    u.SetPlayback(Podcast, Convert.ToInt64(Seek.Ticks));
+                    service.SetPlayback(Podcast, Convert.ToInt64(Seek.Ticks));
                 }
 
                 return true;
@@ -225,10 +225,10 @@ namespace LandeVel.Services
             {
                 using (SQLiteConnection conn = App.GetConnection())
                 {
-                    var pService = new PostService(conn);
+                    var service = new PostService(conn);
                     // Reloads from the database so PlaybackTime reflects the saved position; an
                     // episode missing locally becomes null and clears the current one.
-                    podcast = pService.GetByHash(podcast.Hash);
+                    podcast = service.GetByHash(podcast.Hash);
                 }
 
                 Podcast = podcast;

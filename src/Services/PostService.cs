@@ -29,8 +29,8 @@ namespace LandeVel.Services
 
             post.Content = "";
 
-            var u = new UnitOfWork(Connection);
-            var success = u.PostRepository.SavePost(post);
+            var unitOfWork = new UnitOfWork(Connection);
+            var success = unitOfWork.PostRepository.SavePost(post);
 
             if (success)
             {
@@ -44,14 +44,14 @@ namespace LandeVel.Services
 
         public Post GetByHash(string hash)
         {
-            var u = new UnitOfWork(Connection);
-            return u.PostRepository.GetByHash(hash);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.PostRepository.GetByHash(hash);
         }
 
         public Post GetBySlug(string slug)
         {
-            var u = new UnitOfWork(Connection);
-            return u.PostRepository.GetBySlug(slug);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.PostRepository.GetBySlug(slug);
         }
 
         /// <summary>
@@ -59,44 +59,44 @@ namespace LandeVel.Services
         /// </summary>
         public List<Post> GetPodcasts(int page)
         {
-            var u = new UnitOfWork(Connection);
-            return u.PostRepository.GetPodcasts(page);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.PostRepository.GetPodcasts(page);
         }
 
         public List<Post> GetPosts(int page)
         {
-            var u = new UnitOfWork(Connection);
-            return u.PostRepository.GetPosts(page);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.PostRepository.GetPosts(page);
         }
 
         public List<Post> GetPostsByAuthorHash(string hash)
         {
-            var u = new UnitOfWork(Connection);
-            return u.PostRepository.GetPostsByAuthorHash(hash);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.PostRepository.GetPostsByAuthorHash(hash);
         }
 
         public List<Post> GetPostsByBlog(List<EBlogs> blogs, int page)
         {
-            var u = new UnitOfWork(Connection);
-            return u.PostRepository.GetPostsByBlog(blogs, page);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.PostRepository.GetPostsByBlog(blogs, page);
         }
 
         public async Task<List<Post>> GetPostsByHashes(string hashes)
         {
-            var u = new UnitOfWork(Connection);
-            return u.PostRepository.GetPostsByHashes(hashes);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.PostRepository.GetPostsByHashes(hashes);
         }
 
         public bool Import(List<Post> posts)
         {
-            var u = new UnitOfWork(Connection);
-            return u.PostRepository.Import(posts);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.PostRepository.Import(posts);
         }
 
         public async Task<List<Post>> Search(string text, List<EBlogs> blogs, int page)
         {
-            var u = new UnitOfWork(Connection);
-            return u.PostRepository.Search(text, blogs, page);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.PostRepository.Search(text, blogs, page);
         }
 
         /// <summary>
@@ -114,8 +114,8 @@ namespace LandeVel.Services
             post.PlaybackTime = time;
 
             //Salvar no Local
-            var u = new UnitOfWork(Connection);
-            return u.PostRepository.SavePost(post);
+            var unitOfWork = new UnitOfWork(Connection);
+            return unitOfWork.PostRepository.SavePost(post);
         }
     }
 }

@@ -47,9 +47,9 @@ namespace LandeVel.ViewCells
             App.PlayerViewModel.PlayPauseCommand.Execute(null);
             // The cell may live in either list page; whichever view model owns it refreshes the
             // other cells' playing flags.
-            PodcastsViewModel podpodcastVM = Parent.BindingContext as PodcastsViewModel;
-            if (podpodcastVM != null)
-            podpodcastVM.RefreshPlayingCells();
+            PodcastsViewModel podcastsViewModel = Parent.BindingContext as PodcastsViewModel;
+            if (podcastsViewModel != null)
+            podcastsViewModel.RefreshPlayingCells();
             else ((this.Parent.BindingContext as ListPodcastsViewModel)).RefreshPlayingCells();
         }
 

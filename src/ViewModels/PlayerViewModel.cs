@@ -575,9 +575,9 @@ namespace LandeVel.ViewModels
 
             using (var conn = App.GetConnection())
             {
-                var l = new MyListService(conn);
+                var service = new MyListService(conn);
 
-                if (await l.DeletePostFromList(MyList, Post))
+                if (await service.DeletePostFromList(MyList, Post))
                 {
                     Message.ShortAlert(AppResources.PostRemovedFromList);
                     

@@ -344,9 +344,9 @@ namespace LandeVel.ViewModels
                 // Completar informacoes pegando do servidor
                 if (Post == null || string.IsNullOrWhiteSpace(Post.Content))
                 {
-                    var ServicePostList = new ApiSyncService(null);
+                    var apiSyncService = new ApiSyncService(null);
 
-                    Post post = await ServicePostList.GetPost(hash);
+                    Post post = await apiSyncService.GetPost(hash);
 
                     // A failed fetch gives a post without a hash: the stored one, if any, stays.
                     Post = post.Hash != null ? post : Post;
@@ -405,14 +405,14 @@ namespace LandeVel.ViewModels
             string autor = $"<span id=\"AuthorData\">Por <b>{sbAuthorsName.ToString()}</b> em <b>{string.Format("{0:dd/MM/yyy}", Post.Date)}</b>{Post.Content}</span>";            
             // The stylesheet follows the dark-mode preference at render time; changing the
             // preference later needs ShowPost to run again.
-            string st = Models.Preferences.DarkMode ? "style_dark.css" : "style.css";
-			StringBuilder words = new StringBuilder();
-			words.Append("<HTML><HEAD>" + "<LINK href=\"" + st + "\" type =\"text/css\" rel=\"stylesheet\"/>" + "<LINK href=\"Montserrat/Montserrat-Regular.ttf\" rel=\"stylesheet\"/>" + "</HEAD><body>");
-            words.Append(autor);
-            words.Append("</body></HTML>");            
+            string styleSheet = Models.Preferences.DarkMode ? "style_dark.css" : "style.css";
+			StringBuilder html = new StringBuilder();
+			html.Append("<HTML><HEAD>" + "<LINK href=\"" + styleSheet + "\" type =\"text/css\" rel=\"stylesheet\"/>" + "<LINK href=\"Montserrat/Montserrat-Regular.ttf\" rel=\"stylesheet\"/>" + "</HEAD><body>");
+            html.Append(autor);
+            html.Append("</body></HTML>");            
             // BaseUrl from the platform IBaseUrl lets the relative stylesheet and font links
             // resolve to files bundled with the app.
-            WebViewSource = new HtmlWebViewSource { BaseUrl = DependencyService.Get<IBaseUrl>().Get(), Html = words.ToString() };
+            WebViewSource = new HtmlWebViewSource { BaseUrl = DependencyService.Get<IBaseUrl>().Get(), Html = html.ToString() };
         }
 
         public async Task LoadAndShowPost(string hash, Post postSlug)
@@ -458,7 +458,7 @@ namespace LandeVel.ViewModels
                 return;
             }
 
-            var option = await SelectParams();
+            var option = await GetOptions();
 
             string action = await Application.Current.MainPage.DisplayActionSheet(null, AppResources.Cancel, null, option);
 
@@ -514,7 +514,7 @@ namespace LandeVel.ViewModels
             await Application.Current.MainPage.Navigation.PushAsync(new PlayerPage(Post, MyList));
         }
 
-        private async Task<string[]> SelectParams()
+        private async Task<string[]> GetOptions()
         {
             List<string> list = new List<string>();
             list.Add(Preferences.IsDownloaded(Post.Hash) ? AppResources.RemoveFromDevice : AppResources.Download);

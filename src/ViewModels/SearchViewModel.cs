@@ -19,7 +19,7 @@ namespace LandeVel.ViewModels
 
         public SearchPage ThisPage { get; set; }
 
-        public List<EBlogs> _eblogs { get; set; }
+        public List<EBlogs> Blogs { get; set; }
 
         public ListArticlesViewModel listArticlesViewModel { get; set; }
         public ListPodcastsViewModel listPodcastsViewModel { get; set; }
@@ -87,10 +87,10 @@ namespace LandeVel.ViewModels
             Buttons = new ObservableCollection<View>();
             listArticlesViewModel = new ListArticlesViewModel(null);
             listPodcastsViewModel = new ListPodcastsViewModel(null);
-            this._eblogs = Util.GetBlogsPreferences();
+            this.Blogs = Util.GetBlogsPreferences();
             // Podcasts are stored under this blog id, so it is added to the saved preferences to
             // let the first search return podcasts as well as articles.
-            this._eblogs.Add(EBlogs.QUALICAST);
+            this.Blogs.Add(EBlogs.QUALICAST);
             SearchCommand = new Command(ExecuteSearchCommand, CanExecuteSearchCommand);
 
             btnArticles = new Label
@@ -167,14 +167,14 @@ namespace LandeVel.ViewModels
             {
                 if (!string.IsNullOrWhiteSpace(SearchText))
                 {
-                    searchPost = await new PostService(conn).Search(SearchText, _eblogs, 0);
+                    searchPost = await new PostService(conn).Search(SearchText, Blogs, 0);
 
                     // Online results are merged only when the local page holds fewer than 20 posts
                     // and the device is connected. Posts whose Hash is already present are
                     // skipped, so a post saved locally and also found online shows once.
                     if (searchPost != null && searchPost.Count() < 20 && App.IsConnected)
                     {
-                        (await new ApiSyncService(conn).SearchAPI(SearchText, _eblogs, 0)).ForEach(post =>
+                        (await new ApiSyncService(conn).SearchAPI(SearchText, Blogs, 0)).ForEach(post =>
                         {
                             if (searchPost.Any(p => p.Hash == post.Hash)) return;
                             searchPost.Add(post);
@@ -215,7 +215,7 @@ namespace LandeVel.ViewModels
                 {
                     IsBusy = true;
 
-                    // Later pages read the preferences again and do not use _eblogs, so the
+                    // Later pages read the preferences again and do not use Blogs, so the
                     // podcast blog is left out here; any podcast rows are dropped by the filter
                     // below anyway.
                     var EBlogsArticle = Util.GetBlogsPreferences();

@@ -31,7 +31,7 @@ namespace LandeVel.Views
 
             ViewModel = new FeedViewModel(this, Resources);
 
-            var toolAmount = new ToolbarItem
+            var refreshItem = new ToolbarItem
             {
                 IconImageSource = "refresh",
                 Command = ViewModel.RefreshCommand,
@@ -42,7 +42,7 @@ namespace LandeVel.Views
             // item from this page.
             if (Device.RuntimePlatform == Device.Android)
             {
-                ToolbarItems.Add(toolAmount);
+                ToolbarItems.Add(refreshItem);
             }
 
             NavigationPage.SetHasNavigationBar(this, true);
