@@ -122,7 +122,7 @@ namespace LandeVel.Models
                 if (!value.HasValue)
                     Instance.Remove(nameof(Birthday));
                 else
-                    Instance.AddOrUpdateValue(nameof(Birthday), ((DateTime) value).Ticks);
+                    Instance.AddOrUpdateValue(nameof(Birthday), value.Value.Ticks);
             }
         }
 

@@ -121,7 +121,7 @@ namespace LandeVel.Services
                     var service = new PostService(conn);
                     // Position is read after pausing so the saved ticks match where playback
                     // stopped.
-                    service.SetPlayback(Podcast, Convert.ToInt64(Seek.Ticks));
+                    service.SetPlayback(Podcast, Seek.Ticks);
                 }
 
                 return true;

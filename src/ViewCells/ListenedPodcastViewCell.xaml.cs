@@ -50,7 +50,7 @@ namespace LandeVel.ViewCells
             PodcastsViewModel podcastsViewModel = Parent.BindingContext as PodcastsViewModel;
             if (podcastsViewModel != null)
             podcastsViewModel.RefreshPlayingCells();
-            else ((this.Parent.BindingContext as ListPodcastsViewModel)).RefreshPlayingCells();
+            else (Parent.BindingContext as ListPodcastsViewModel).RefreshPlayingCells();
         }
 
         void LoadStrings ()

@@ -373,8 +373,7 @@ namespace LandeVel.ViewModels
             
             options.Add(Preferences.IsDownloaded(Post.Hash) ? AppResources.RemoveFromDevice : AppResources.Download);
 
-            using (var conn = App.GetConnection())
-                options.Add(Preferences.IsFavorite(Post.Hash) ? AppResources.Unfavorite : AppResources.Favorite);
+            options.Add(Preferences.IsFavorite(Post.Hash) ? AppResources.Unfavorite : AppResources.Favorite);
 
             // A non-null MyList means the player was opened from that list, so the option offered
             // is removal from it.

@@ -226,19 +226,18 @@ namespace LandeVel.ViewModels
                     using (var conn = App.GetConnection())
                     {
                         var postsBuscados = await new PostService(conn).Search(searchedText, EBlogsArticle, PageArticles);
-                        var tempPostsBuscados = postsBuscados;
 
                         // Same rule as the first page: only fill from the API when the local page
                         // is short of 20 posts.
-                        if (App.IsConnected && tempPostsBuscados.Count() < 20)
+                        if (App.IsConnected && postsBuscados.Count() < 20)
                         {
                             (await new ApiSyncService(conn).SearchAPI(searchedText, EBlogsArticle, PageArticles)).ForEach(post =>
                             {
-                                if (tempPostsBuscados.Any(p => p.Hash == post.Hash)) return;
-                                tempPostsBuscados.Add(post);
+                                if (postsBuscados.Any(p => p.Hash == post.Hash)) return;
+                                postsBuscados.Add(post);
                             });
                         }
-                        var newList = tempPostsBuscados.Where(post => post.BlogId != EBlogs.QUALICAST).ToList();
+                        var newList = postsBuscados.Where(post => post.BlogId != EBlogs.QUALICAST).ToList();
                         // Posts already in the list this page extends are left out, as on the first page.
                         newList.RemoveAll(post => listArticlesViewModel.Articles.Any(listed => listed.Hash == post.Hash));
                         // IsBusy is cleared only on the success path; if a search throws, it stays
@@ -264,20 +263,19 @@ namespace LandeVel.ViewModels
                     using (var conn = App.GetConnection())
                     {
                         var postPodcastsBuscado = await new PostService(conn).Search(searchedText, eBlogsQualicast, PagePodcasts);
-                        var tempPostsPodcastsBuscado = postPodcastsBuscado;
 
                         if (App.IsConnected)
                         {
-                            if (tempPostsPodcastsBuscado.Count() < 20)
+                            if (postPodcastsBuscado.Count() < 20)
                             {
                                 (await new ApiSyncService(conn).SearchAPI(searchedText, eBlogsQualicast, PagePodcasts)).ForEach(post =>
                                 {
-                                    if (tempPostsPodcastsBuscado.Any(p => p.Hash == post.Hash)) return;
-                                    tempPostsPodcastsBuscado.Add(post);
+                                    if (postPodcastsBuscado.Any(p => p.Hash == post.Hash)) return;
+                                    postPodcastsBuscado.Add(post);
                                 });
                             }
                         }
-                        var newList = tempPostsPodcastsBuscado.Where(post => post.BlogId == EBlogs.QUALICAST).ToList();
+                        var newList = postPodcastsBuscado.Where(post => post.BlogId == EBlogs.QUALICAST).ToList();
                         // Posts already in the list this page extends are left out, as on the first page.
                         newList.RemoveAll(post => listPodcastsViewModel.Podcasts.Any(listed => listed.Hash == post.Hash));
                         IsBusy = false;

@@ -102,7 +102,7 @@ namespace LandeVel.ViewModels
                 // launches. MainPage is then replaced with the login page so the welcome steps
                 // cannot be returned to.
                 User.FirstTimeInApp = false;
-                Xamarin.Forms.Application.Current.MainPage = new Xamarin.Forms.NavigationPage((Page)new LoginPage());
+                Xamarin.Forms.Application.Current.MainPage = new Xamarin.Forms.NavigationPage(new LoginPage());
             }
         }
 

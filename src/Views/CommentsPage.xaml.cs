@@ -51,7 +51,7 @@ namespace LandeVel.Views
 		    currentTopBackgroundColor = (Color) Styles.Styles.GetResource("TopBackgroundColor");
 			// Writing into Application resources changes every DynamicResource bound to
 			// TopBackgroundColor, not just this page.
-			Application.Current.Resources["TopBackgroundColor"] = (Color)Styles.Styles.GetResource("FrameBackgroundColor");
+			Application.Current.Resources["TopBackgroundColor"] = Styles.Styles.GetResource("FrameBackgroundColor");
 		}
 
 		protected override void OnDisappearing()

@@ -35,8 +35,8 @@ namespace LandeVel.Views
             Image.InvalidateLayoutAfterLoaded = true;
             // Height is recomputed both when the image finishes loading and when its width
             // changes, keeping a 0.6 height-to-width ratio, e.g. width 400 gives height 240.
-            Image.Finish += new EventHandler<CachedImageEvents.FinishEventArgs>(CalculateImageHeight);
-            Image.SizeChanged += new EventHandler(CalculateImageHeight);
+            Image.Finish += CalculateImageHeight;
+            Image.SizeChanged += CalculateImageHeight;
         }
         private async void ClickedBackButton(object sender, EventArgs e)
         {

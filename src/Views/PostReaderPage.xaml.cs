@@ -64,7 +64,7 @@ namespace LandeVel.Views
             // The shared top colour is saved before being overwritten, so OnDisappearing can put
             // the previous page's value back; this order must hold.
             CurrentTopBackgroundColor = (Color)Styles.Styles.GetResource("TopBackgroundColor");
-            Xamarin.Forms.Application.Current.Resources["TopBackgroundColor"] = (Color)Styles.Styles.GetResource("FrameBackgroundColor");
+            Xamarin.Forms.Application.Current.Resources["TopBackgroundColor"] = Styles.Styles.GetResource("FrameBackgroundColor");
         }
 
         protected override void OnDisappearing()

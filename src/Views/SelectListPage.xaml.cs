@@ -59,8 +59,7 @@ namespace LandeVel.Views {
         public void LoadMyLists() {
             MyLists.Clear();
             using (var conn = App.GetConnection()) {
-                var all = new System.Collections.Generic.List<MyList>();
-                all = new MyListService(conn).GetLists();
+                var all = new MyListService(conn).GetLists();
                 //mylists without this post
                 MyLists = new ObservableCollection<MyList>(all.Where(mylist => !mylist.Posts.Contains(Post.Hash)));
             }
@@ -85,7 +84,7 @@ namespace LandeVel.Views {
             // Capture the current top color before overwriting it, so OnDisappearing can put it
             // back; swapping these two lines would save the replacement color instead.
             currentTopBackgroundColor = (Color)Styles.Styles.GetResource("TopBackgroundColor");
-            App.Current.Resources["TopBackgroundColor"] = (Color)Styles.Styles.GetResource("FrameBackgroundColor");
+            App.Current.Resources["TopBackgroundColor"] = Styles.Styles.GetResource("FrameBackgroundColor");
         }
 
         protected override void OnDisappearing() {
