@@ -60,7 +60,7 @@ namespace LandeVel.Helpers
 
             // Android-only options: the notification is dismissed when tapped, uses high priority
             // and gets the app icon and tint.
-            if (Xamarin.Forms.Device.RuntimePlatform == "Android")
+            if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android)
 			{
                 notification.Android = new AndroidOptions
                 {

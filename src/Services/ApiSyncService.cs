@@ -145,8 +145,8 @@ namespace LandeVel.Services
 
         public async Task<bool> GetPodcast(int page)
         {
-            // Same paging as GetPosts, with the filter fixed to blogs=2.
-            var posts = await Response<List<Post>>(Method.GET, "post", $"?page={page}&limit=15&blogs=2");
+            // Same paging as GetPosts, with the filter fixed to the podcast blog.
+            var posts = await Response<List<Post>>(Method.GET, "post", $"?page={page}&limit=15&blogs={(int)EBlogs.QUALICAST}");
             var authors = new List<Author>();
 
             if (posts == null)
